@@ -561,6 +561,8 @@ namespace EltaDor.SmoothUI
                 else
                     if (Icon == ActionIcon.Go)
                         icon = IImaging.GetBitmapFromResources("EltaDor.SmoothUI.Resources.Go_QVGA.png");
+                    else
+                        icon = IImaging.GetBitmapFromResources("EltaDor.SmoothUI.Resources.FolderClock_QVGA.png");
             }
             else
             {
@@ -569,6 +571,8 @@ namespace EltaDor.SmoothUI
                 else
                     if (Icon == ActionIcon.Go)
                         icon = IImaging.GetBitmapFromResources("EltaDor.SmoothUI.Resources.Go_VGA.png");
+                    else
+                        icon = IImaging.GetBitmapFromResources("EltaDor.SmoothUI.Resources.FolderClock_VGA.png");
             }
             // After the base layout, the box gives up 35 px to the icon. For example, a width of
             // 185 becomes 150.

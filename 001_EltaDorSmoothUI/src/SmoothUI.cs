@@ -12,11 +12,11 @@ namespace EltaDor.SmoothUI
     public enum ActionIcon
     {
         /// <summary>
-        /// SmoothActionBox loads Search or Go as a QVGA or VGA embedded PNG. Other values load no
-        /// icon.
+        /// SmoothActionBox loads Search, Go or FolderClock as a QVGA or VGA embedded PNG.
         /// </summary>
         Search,
-        Go
+        Go,
+        FolderClock
     }
 
     /// <summary>

@@ -107,6 +107,23 @@ namespace EltaDor.SmoothUI.Utility
         UInt32 SetPalette();
     }
 
+    [ComVisible(true)]
+    [ComImport]
+    [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
+    [Guid("327ABDA7-072B-11D3-9D7B-0000F81EF32E")]
+    // Limited, like IImage, to the slots up to the one in use, in the native order
+    public interface IImagingFactory
+    {
+        [PreserveSig]
+        UInt32 CreateImageFromStream();
+
+        [PreserveSig]
+        UInt32 CreateImageFromFile([MarshalAs(UnmanagedType.LPWStr)] string filename, out IImage image);
+
+        [PreserveSig]
+        UInt32 CreateImageFromBuffer(byte[] buffer, UInt32 size, BufferDisposalFlag disposalFlag, out IImage image);
+    }
+
     /// <summary>
     /// Values count up from 0 in declaration order, so inserting a member shifts every later value.
     /// </summary>

@@ -15,6 +15,8 @@ namespace EltaDor.SmoothUI.Utility
         GlossyOrange = 3,
         GlossyLightBlue = 4,
         GlossyGreen = 5,
-        GlossyGray = 6
+        GlossyGray = 6,
+        GlossyGreenDark = 7,
+        GlossyWhite = 8
     }
 }

@@ -201,12 +201,14 @@ namespace EltaDor.SmoothUI.Utility
             {
                 if (_glossyColors == null) { _glossyColors = new Dictionary<GlossyColor, System.Drawing.Color[]>();
                     _glossyColors.Add(GlossyColor.GlossyBlack, new[] { System.Drawing.Color.FromArgb(175, 185, 185), System.Drawing.Color.FromArgb(110, 120, 115), System.Drawing.Color.FromArgb(40, 40, 40), System.Drawing.Color.FromArgb(000, 000, 000) });
-                _glossyColors.Add(GlossyColor.Blue, new[] { System.Drawing.Color.FromArgb(180, 200, 215), System.Drawing.Color.FromArgb(050, 100, 150), System.Drawing.Color.FromArgb(005, 065, 120), System.Drawing.Color.FromArgb(0000, 175, 250) });
-                _glossyColors.Add(GlossyColor.Red, new[] { System.Drawing.Color.FromArgb(230, 180, 190), System.Drawing.Color.FromArgb(200, 080, 080), System.Drawing.Color.FromArgb(180, 000, 000), System.Drawing.Color.FromArgb(250, 000, 000) });
-                _glossyColors.Add(GlossyColor.Gold, new[] { System.Drawing.Color.FromArgb(255, 175, 065), System.Drawing.Color.FromArgb(235, 150, 020), System.Drawing.Color.FromArgb(230, 125, 015), System.Drawing.Color.FromArgb(185, 100, 000) });
-                _glossyColors.Add(GlossyColor.SkyBlue, new[] { System.Drawing.Color.FromArgb(145, 200, 225), System.Drawing.Color.FromArgb(100, 180, 210), System.Drawing.Color.FromArgb(085, 165, 200), System.Drawing.Color.FromArgb(040, 140, 185) });
-                _glossyColors.Add(GlossyColor.Green, new[] { System.Drawing.Color.FromArgb(165, 220, 060), System.Drawing.Color.FromArgb(140, 195, 025), System.Drawing.Color.FromArgb(120, 180, 020), System.Drawing.Color.FromArgb(090, 145, 000) });
-                _glossyColors.Add(GlossyColor.SilverGrey, new[] { System.Drawing.Color.FromArgb(239, 239, 239), System.Drawing.Color.FromArgb(187, 187, 187), System.Drawing.Color.FromArgb(154, 154, 154), System.Drawing.Color.FromArgb(200, 200, 200) });
+                _glossyColors.Add(GlossyColor.GlossyBlue, new[] { System.Drawing.Color.FromArgb(180, 200, 215), System.Drawing.Color.FromArgb(050, 100, 150), System.Drawing.Color.FromArgb(005, 065, 120), System.Drawing.Color.FromArgb(0000, 175, 250) });
+                _glossyColors.Add(GlossyColor.GlossyRed, new[] { System.Drawing.Color.FromArgb(230, 180, 190), System.Drawing.Color.FromArgb(200, 080, 080), System.Drawing.Color.FromArgb(180, 000, 000), System.Drawing.Color.FromArgb(250, 000, 000) });
+                _glossyColors.Add(GlossyColor.GlossyOrange, new[] { System.Drawing.Color.FromArgb(255, 175, 065), System.Drawing.Color.FromArgb(235, 150, 020), System.Drawing.Color.FromArgb(230, 125, 015), System.Drawing.Color.FromArgb(185, 100, 000) });
+                _glossyColors.Add(GlossyColor.GlossyLightBlue, new[] { System.Drawing.Color.FromArgb(145, 200, 225), System.Drawing.Color.FromArgb(100, 180, 210), System.Drawing.Color.FromArgb(085, 165, 200), System.Drawing.Color.FromArgb(040, 140, 185) });
+                _glossyColors.Add(GlossyColor.GlossyGreen, new[] { System.Drawing.Color.FromArgb(165, 220, 060), System.Drawing.Color.FromArgb(140, 195, 025), System.Drawing.Color.FromArgb(120, 180, 020), System.Drawing.Color.FromArgb(090, 145, 000) });
+                _glossyColors.Add(GlossyColor.GlossyGray, new[] { System.Drawing.Color.FromArgb(239, 239, 239), System.Drawing.Color.FromArgb(187, 187, 187), System.Drawing.Color.FromArgb(154, 154, 154), System.Drawing.Color.FromArgb(200, 200, 200) });
+                _glossyColors.Add(GlossyColor.GlossyGreenDark, new[] { System.Drawing.Color.FromArgb(110, 170, 060), System.Drawing.Color.FromArgb(070, 130, 020), System.Drawing.Color.FromArgb(050, 110, 010), System.Drawing.Color.FromArgb(030, 080, 000) });
+                _glossyColors.Add(GlossyColor.GlossyWhite, new[] { System.Drawing.Color.FromArgb(255, 255, 255), System.Drawing.Color.FromArgb(240, 240, 240), System.Drawing.Color.FromArgb(225, 225, 225), System.Drawing.Color.FromArgb(245, 245, 245) });
                 } return _glossyColors;
             }
         }

@@ -128,7 +128,7 @@ namespace Test
         {
             if (Downloads.Instance.IsRunning)
             {
-                DialogResult dr = MessageBoxSmooth.Show("Warning", "Exiting, are you sure?\n(Running downloads will be saved, and can be resumed later)", MessageBoxSmoothButtons.YesNo);
+                DialogResult dr = MessageBoxSmooth.Show("Warning", "Exiting, are you sure?\n(Running downloads will be saved, and can be resumed later)", MessageBoxSmoothButtons.YesCancel);
                 if (dr == DialogResult.Cancel)
                     return;
             }

@@ -54,7 +54,7 @@ namespace EltaDor.SmoothYoutubeDownloader {
 
         public DownloadListItem(string text)
             : base(text) {
-            this.SelectedColor = GlossyColor.Orange;
+            this.SelectedColor = GlossyColor.GlossyOrange;
             Text = text;
             AllowHovering = false;
             // Collapsed height: 70 on QVGA, 100 otherwise. OnFocusChanged grows it by 30 when the
@@ -103,7 +103,7 @@ namespace EltaDor.SmoothYoutubeDownloader {
                 if (SharedResources.Instance[progressBackKey, Width, Height] == null) {
                     Bitmap b = new Bitmap(Width-20, 8);
                     using (Graphics g = Graphics.FromImage(b)) {
-                        SmoothDrawing.FillGlossy(g, 0, 0, Width-20, 8, GlossyColor.White);
+                        SmoothDrawing.FillGlossy(g, 0, 0, Width-20, 8, GlossyColor.GlossyWhite);
                     }
 
                     SharedResources.Instance[progressBackKey, Width, Height] = b;
@@ -115,7 +115,7 @@ namespace EltaDor.SmoothYoutubeDownloader {
                 if (SharedResources.Instance[progressFrontKey, Width, Height] == null) {
                     Bitmap b = new Bitmap(Width - 18, 6);
                     using (Graphics g = Graphics.FromImage(b)) {
-                        SmoothDrawing.FillGlossy(g, 0, 0, Width-18, 6, GlossyColor.Red);
+                        SmoothDrawing.FillGlossy(g, 0, 0, Width-18, 6, GlossyColor.GlossyRed);
                     }
 
                     SharedResources.Instance[progressFrontKey, Width, Height] = b;
@@ -214,7 +214,7 @@ namespace EltaDor.SmoothYoutubeDownloader {
                     ImageInfo ii = new ImageInfo();
                     // All icon positions use the cancel icon's size, so the icons are assumed to
                     // share one size.
-                    icancel.GetImageInfo(ref ii);
+                    icancel.GetImageInfo(out ii);
                 
 
                     // Starts from the base background that base.updateBackground just set, then

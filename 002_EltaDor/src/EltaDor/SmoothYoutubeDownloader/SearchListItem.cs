@@ -132,7 +132,7 @@ namespace EltaDor.SmoothYoutubeDownloader
 
                 stopTimer();
 
-                this.SelectedColor = GlossyColor.Orange;
+                this.SelectedColor = GlossyColor.GlossyOrange;
             }
 
             base.OnFocusChanged(select);
@@ -182,7 +182,7 @@ namespace EltaDor.SmoothYoutubeDownloader
         {
             base.OnClick(e);
             // A clicked row is shown in dark green. Focus loss restores orange.
-            this.SelectedColor = GlossyColor.GreenDark;
+            this.SelectedColor = GlossyColor.GlossyGreenDark;
         }
 
         /// <summary>

@@ -245,7 +245,7 @@ namespace EltaDor.SmoothYoutubeDownloader.Pages
                 {
                     this.Invoke(new MethodInvoker(delegate()
                     {
-                        DialogResult dr = MessageBoxSmooth.Show("Warning", "Are you sure you want to cancel this download?", MessageBoxSmoothButtons.YesNo);
+                        DialogResult dr = MessageBoxSmooth.Show("Warning", "Are you sure you want to cancel this download?", MessageBoxSmoothButtons.YesCancel);
                         if (dr == DialogResult.Yes)
                         {
                             downloader.Cancel();
@@ -276,13 +276,13 @@ namespace EltaDor.SmoothYoutubeDownloader.Pages
 
         private void lblDownload_Click(object sender, EventArgs e)
         {
-            Search.Instance.GoTo(TransitionDirection.Right);
+            Search.Instance.GoTo(TransitionDirection.RightToLeft);
         }
 
         /// <summary>
-        /// The state file sits next to the executable.
+        /// The state file sits next to the executable. CodeBase is a URI, so its local path is taken.
         /// </summary>
-        private static string programPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
+        private static string programPath = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
         private static string path = programPath + "\\Downloads.xml";
         /// <summary>
         /// Only downloaders reporting IsRunning are paused, joined and written out; the others are
@@ -356,8 +356,9 @@ namespace EltaDor.SmoothYoutubeDownloader.Pages
                 }
                 if (resultList.Count > 0)
                 {
-                    // The restored videos are also shown in the Search list.
-                    this.Invoke(new MethodInvoker(delegate() { Search.Instance.updateResult(resultList); }));
+                    // The restored videos are also shown in the Search list. Load runs on the UI
+                    // thread, from MainForm's constructor, before any window handle exists.
+                    Search.Instance.updateResult(resultList);
                 }
             }
             catch { }

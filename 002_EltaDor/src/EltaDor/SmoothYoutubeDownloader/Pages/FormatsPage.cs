@@ -58,7 +58,7 @@ namespace EltaDor.SmoothYoutubeDownloader.Pages
             }
 
             // The MP3 entry has no Tag URL, so there is nothing to copy.
-            if (list.SelectedItem.Text.Contains("MP3"))
+            if (((SmoothListItem)list.SelectedItem).Text.Contains("MP3"))
             {
                 MessageBoxSmooth.Show("Can't copy MP3 url");
                 return;
@@ -83,7 +83,7 @@ namespace EltaDor.SmoothYoutubeDownloader.Pages
 
         void topLabel_Click(object sender, EventArgs e)
         {
-            Search.Instance.GoTo(TransitionDirection.Top);
+            Search.Instance.GoTo(TransitionDirection.TopToBottom);
         }
 
         private static Dictionary<string, string> formats
@@ -206,7 +206,7 @@ namespace EltaDor.SmoothYoutubeDownloader.Pages
             }
 
             Downloads.Instance.AddDownload(Instance.currentVideoInfo);
-            Search.Instance.GoTo(TransitionDirection.Top);
+            Search.Instance.GoTo(TransitionDirection.TopToBottom);
         }
     }
 }

@@ -202,7 +202,7 @@ namespace EltaDor.SmoothYoutubeDownloader.Pages
             List<string> urls = YouTubeUtil.GetVideoUrls(videoInfo.ID);
             if (urls.Count > 0)
             {
-                this.Invoke(new MethodInvoker(delegate() { FormatsPage.Instance.UpdateFormats(videoInfo, urls); listSearch.Wait(false); FormatsPage.Instance.GoTo(TransitionDirection.Left); }));
+                this.Invoke(new MethodInvoker(delegate() { FormatsPage.Instance.UpdateFormats(videoInfo, urls); listSearch.Wait(false); FormatsPage.Instance.GoTo(TransitionDirection.LeftToRight); }));
             }
         }
 
@@ -211,11 +211,11 @@ namespace EltaDor.SmoothYoutubeDownloader.Pages
             // The left half of the header opens Settings and the right half opens Downloads.
             if (e.X < lblSearch.Width / 2)
             {
-                Settings.Instance.GoTo(TransitionDirection.Down);
+                Settings.Instance.GoTo(TransitionDirection.TopToBottom);
             }
             else
             {
-                Downloads.Instance.GoTo(TransitionDirection.Left);
+                Downloads.Instance.GoTo(TransitionDirection.LeftToRight);
             }
         }
 

@@ -52,7 +52,7 @@ namespace EltaDor.SmoothYoutubeDownloader.Pages
             // from the same source.
             tbMaxResult.Text = AppConfig.MaxResult.ToString();
 
-            tbMaxResult.BackColorFocused = GlossyColor.Orange;
+            tbMaxResult.BackColorFocused = GlossyColor.GlossyOrange;
             tbMaxResult.TextColor = Color.Black;
             tbMaxResult.TextColorFocused = Color.White;
             tbMaxResult.UsePlainColor = true;
@@ -68,7 +68,7 @@ namespace EltaDor.SmoothYoutubeDownloader.Pages
             btnDownloadDefault.Dock = DockStyle.Top;
             btnDownloadDefault.TextColor = Color.Black;
             btnDownloadDefault.Font = new Font(FontFamily.GenericSansSerif, 9, FontStyle.Regular);
-            btnDownloadDefault.PressedBackColor = GlossyColor.Orange;
+            btnDownloadDefault.PressedBackColor = GlossyColor.GlossyOrange;
 
             btnDownloadDefault.Height = SmoothDrawing.IsQVGA ? 70 : 100;
 
@@ -77,7 +77,7 @@ namespace EltaDor.SmoothYoutubeDownloader.Pages
             tbPath.Dock = DockStyle.Top;
 
             tbPath.Text = AppConfig.DownloadPath;
-            tbPath.BackColorFocused = GlossyColor.Orange;
+            tbPath.BackColorFocused = GlossyColor.GlossyOrange;
             tbPath.TextColor = Color.Black;
             tbPath.TextColorFocused = Color.White;
             tbPath.UsePlainColor = true;
@@ -193,7 +193,7 @@ namespace EltaDor.SmoothYoutubeDownloader.Pages
         /// </summary>
         void lblSettings_Click(object sender, EventArgs e)
         {
-            Search.Instance.GoTo(TransitionDirection.Bottom);
+            Search.Instance.GoTo(TransitionDirection.BottomToTop);
         }
     }
 }
