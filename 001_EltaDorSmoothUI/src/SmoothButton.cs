@@ -96,7 +96,9 @@ namespace EltaDor.SmoothUI
                 if (pressedBackColor == value)
                     return;
                 pressedBackColor = value;
-                updateBackground();
+                // Before the first sizing there is nothing to rebuild; OnResize builds it.
+                if (Width > 0 && Height > 0)
+                    updateBackground();
             }
         }
         #endregion

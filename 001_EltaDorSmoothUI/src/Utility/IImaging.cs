@@ -47,9 +47,10 @@ namespace EltaDor.SmoothUI.Utility
         /// </summary>
         public static IImage GetIImageFromResources(Assembly assembly, string fullResourceName)
         {
-            // The resource must exist and come back as a MemoryStream. Otherwise 'as' yields null
-            // and the next line throws.
-            var memoryStream = assembly.GetManifestResourceStream(fullResourceName) as System.IO.MemoryStream;
+            // The resource must exist. It is copied into a MemoryStream, whatever kind of stream
+            // the runtime hands back.
+            var memoryStream = new System.IO.MemoryStream();
+            assembly.GetManifestResourceStream(fullResourceName).CopyTo(memoryStream);
             // GetBuffer returns the backing array, which can be longer than the data. That is why
             // Length is passed separately.
             byte[] rawStream = memoryStream.GetBuffer();
