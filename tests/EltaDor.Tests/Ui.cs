@@ -1,0 +1,116 @@
+using System;
+using System.Diagnostics;
+using System.Reflection;
+using System.Runtime.ExceptionServices;
+using System.Threading;
+using System.Windows.Forms;
+using EltaDor.SmoothUI;
+using EltaDor.SmoothYoutubeDownloader.Utils;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace EltaDor.Tests
+{
+    /// <summary>
+    /// One UI thread for all tests, running the program's MainForm as Program.Main does; tests run
+    /// their steps on it and pump its messages while they wait.
+    /// </summary>
+    static class Ui
+    {
+        const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
+        static Test.MainForm form;
+
+        /// <summary>The main window, started on first use on its own thread.</summary>
+        public static Test.MainForm Form
+        {
+            get
+            {
+                lock (typeof(Ui))
+                {
+                    if (form == null)
+                    {
+                        var ready = new ManualResetEvent(false);
+                        Test.MainForm created = null;
+                        var thread = new Thread(() => { created = new Test.MainForm(); created.Show(); ready.Set(); Application.Run(created); });
+                        thread.IsBackground = true;
+                        thread.Start();
+                        ready.WaitOne();
+                        form = created;
+                    }
+                    return form;
+                }
+            }
+        }
+
+        public static void Run(Action action)
+        {
+            Exception error = null;
+            Form.Invoke(new MethodInvoker(() => { try { action(); } catch (Exception e) { error = e; } }));
+            if (error != null)
+                ExceptionDispatchInfo.Capture(error).Throw();
+        }
+
+        public static void PumpUntil(Func<bool> condition, int milliseconds = 20000)
+        {
+            var watch = Stopwatch.StartNew();
+            while (!condition())
+            {
+                if (watch.ElapsedMilliseconds > milliseconds)
+                    throw new TimeoutException();
+                Application.DoEvents();
+                Thread.Sleep(5);
+            }
+        }
+
+        /// <summary>Runs the action, answers the message box it shows and returns its text.</summary>
+        public static string AnswerMessageBox(DialogResult answer, Action action)
+        {
+            string text = null;
+            var timer = new System.Windows.Forms.Timer { Interval = 20 };
+            timer.Tick += delegate
+            {
+                foreach (Form open in Application.OpenForms)
+                    if (open is MessageBoxSmooth && open.Visible && text == null)
+                    {
+                        text = (string)Field(open, "Text");
+                        open.DialogResult = answer;
+                        break;
+                    }
+            };
+            timer.Start();
+            action();
+            timer.Stop();
+            return text;
+        }
+
+        public static object Field(object target, string name)
+        {
+            for (Type type = target as Type ?? target.GetType(); type != null; type = type.BaseType)
+            {
+                FieldInfo field = type.GetField(name, Any | BindingFlags.DeclaredOnly);
+                if (field != null)
+                    return field.GetValue(target is Type ? null : target);
+            }
+            throw new MissingFieldException(name);
+        }
+
+        public static object Call(object target, string name, params object[] args)
+        {
+            for (Type type = target.GetType(); type != null; type = type.BaseType)
+            {
+                MethodInfo method = type.GetMethod(name, Any | BindingFlags.DeclaredOnly);
+                if (method != null)
+                    return method.Invoke(target, args);
+            }
+            throw new MissingMethodException(name);
+        }
+
+        /// <summary>Forgets AppConfig's cached values, so the next reads come from the registry as at a new start.</summary>
+        public static void ReloadAppConfig()
+        {
+            foreach (string name in new[] { "downloadPath", "maxResult", "downloadDefaultFormat", "fullScreenMode" })
+                typeof(AppConfig).GetField(name, Any).SetValue(null, null);
+        }
+    }
+}
