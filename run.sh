@@ -1,6 +1,7 @@
 #!/usr/bin/env bash
 # ./run.sh test   installs what is missing, builds everything and runs the tests under Xvfb.
-# ./run.sh start  builds if needed, starts the web services stand-in and the program.
+# ./run.sh start  builds if needed, starts the web services stand-in and the program
+#                 (WEBSERVICES_PORT and WEBSERVICES_RATE set its port and bytes per second).
 # ./run.sh build  installs what is missing and builds.
 set -euo pipefail
 cd "$(dirname "$0")"
@@ -42,6 +43,18 @@ start_display() {
   echo "display: $DISPLAY"
 }
 
+# The web services stand-in as the program's proxy, its CA trusted under the current HOME.
+start_webservices() {
+  local port=$1 rate=$2
+  mkdir -p "$STATE"
+  python3 stubs/webservices/server.py --port "$port" --rate "$rate" --state "$STATE/webservices" >"$STATE/webservices-$port.log" 2>&1 &
+  PIDS="${PIDS:-} $!"
+  for _ in $(seq 100); do grep -q "stand-in on" "$STATE/webservices-$port.log" && break; sleep 0.1; done
+  echo "web services stand-in: pid $!, port $port (log $STATE/webservices-$port.log)"
+  cert-sync --quiet --user "$STATE/webservices/ca.crt" >/dev/null
+  export http_proxy="http://127.0.0.1:$port" https_proxy="http://127.0.0.1:$port"
+}
+
 cleanup() { [ -n "${PIDS:-}" ] && kill $PIDS 2>/dev/null || true; }
 trap cleanup EXIT
 
@@ -54,6 +67,7 @@ case "${1:-}" in
     start_display
     export HOME="$STATE/test-home"
     rm -rf "$HOME" && mkdir -p "$HOME" "$STATE"
+    start_webservices "${WEBSERVICES_TEST_PORT:-8643}" 524288
     set +e
     dotnet test EltaDor.slnx --no-build -nologo 2>&1 | tee "$STATE/test.log"
     status=${PIPESTATUS[0]}
@@ -69,6 +83,7 @@ case "${1:-}" in
     start_display
     export HOME="$STATE/home"
     mkdir -p "$HOME"
+    start_webservices "${WEBSERVICES_PORT:-8642}" "${WEBSERVICES_RATE:-262144}"
     cd 002_EltaDor/src/Test/bin/Debug/net48
     mono Test.exe ;;
   *)

@@ -106,6 +106,16 @@ namespace EltaDor.Tests
             throw new MissingMethodException(name);
         }
 
+        /// <summary>Touches an item of a SmoothList as a finger does: a press and a release on it.</summary>
+        public static void Tap(SmoothList list, SmoothItem item)
+        {
+            var scrolling = (System.Windows.Forms.Timer)Field(list, "animationTimer");
+            PumpUntil(() => !scrolling.Enabled);
+            var touch = new MouseEventArgs(MouseButtons.Left, 1, 10, item.Bounds.Y + 5, 0);
+            Call(list, "OnMouseDown", touch);
+            Call(list, "OnMouseUp", touch);
+        }
+
         /// <summary>Forgets AppConfig's cached values, so the next reads come from the registry as at a new start.</summary>
         public static void ReloadAppConfig()
         {
