@@ -85,6 +85,7 @@ class Handler(BaseHTTPRequestHandler):
         self.send_header("Content-Type", kind)
         self.send_header("Content-Length", str(len(data)))
         self.send_header("Connection", "close")
+        self.send_header("Proxy-Connection", "close")
         for name, value in headers:
             self.send_header(name, value)
         self.end_headers()
@@ -162,6 +163,7 @@ class Handler(BaseHTTPRequestHandler):
         if spec:
             self.send_header("Content-Range", "bytes %d-%d/%d" % (start, size - 1, size))
         self.send_header("Connection", "close")
+        self.send_header("Proxy-Connection", "close")
         self.end_headers()
         self.close_connection = True
         position = start

@@ -30,6 +30,8 @@ namespace EltaDor.Tests
                 {
                     if (form == null)
                     {
+                        // No saved downloads from an earlier run: each run starts as a first start.
+                        System.IO.File.Delete(SavedDownloads);
                         var ready = new ManualResetEvent(false);
                         Test.MainForm created = null;
                         var thread = new Thread(() => { created = new Test.MainForm(); created.Show(); ready.Set(); Application.Run(created); });
@@ -43,6 +45,12 @@ namespace EltaDor.Tests
             }
         }
 
+        /// <summary>Downloads.xml beside the program's assemblies.</summary>
+        public static string SavedDownloads
+        {
+            get { return System.IO.Path.Combine(System.IO.Path.GetDirectoryName(typeof(EltaDor.SmoothYoutubeDownloader.Downloader).Assembly.Location), "Downloads.xml"); }
+        }
+
         public static void Run(Action action)
         {
             Exception error = null;
@@ -51,13 +59,13 @@ namespace EltaDor.Tests
                 ExceptionDispatchInfo.Capture(error).Throw();
         }
 
-        public static void PumpUntil(Func<bool> condition, int milliseconds = 20000)
+        public static void PumpUntil(Func<bool> condition, int milliseconds = 20000, [System.Runtime.CompilerServices.CallerLineNumber] int line = 0)
         {
             var watch = Stopwatch.StartNew();
             while (!condition())
             {
                 if (watch.ElapsedMilliseconds > milliseconds)
-                    throw new TimeoutException();
+                    throw new TimeoutException("waited in vain, from line " + line);
                 Application.DoEvents();
                 Thread.Sleep(5);
             }
@@ -95,13 +103,18 @@ namespace EltaDor.Tests
             throw new MissingFieldException(name);
         }
 
+        public static void SetField(object target, string name, object value)
+        {
+            target.GetType().GetField(name, Any).SetValue(target, value);
+        }
+
         public static object Call(object target, string name, params object[] args)
         {
-            for (Type type = target.GetType(); type != null; type = type.BaseType)
+            for (Type type = target as Type ?? target.GetType(); type != null; type = type.BaseType)
             {
                 MethodInfo method = type.GetMethod(name, Any | BindingFlags.DeclaredOnly);
                 if (method != null)
-                    return method.Invoke(target, args);
+                    return method.Invoke(target is Type ? null : target, args);
             }
             throw new MissingMethodException(name);
         }

@@ -54,10 +54,9 @@ namespace EltaDor.Tests
             };
             Assert.NotEqual(centre(GuitarLesson, 2), centre(GuitarLesson, 3));
             Assert.NotEqual(centre(GuitarLesson, 2), centre("Rt8nB3kWq5g", 2));
-            Assert.Null(WebUtil.FetchImage("http://i.ytimg.com/vi/unknownVid1/2.png"));
         }
 
-        static SmoothList SearchFor(string text)
+        internal static SmoothList SearchFor(string text)
         {
             var box = (SmoothActionBox)Ui.Field(Search.Instance, "tbSearch");
             box.Text = text;

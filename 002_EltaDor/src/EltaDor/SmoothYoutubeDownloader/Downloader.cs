@@ -127,6 +127,9 @@ namespace EltaDor.SmoothYoutubeDownloader {
 
         public void BeginDownload() {
             canceled = paused = false;
+            // Running from here, so KeepAlive's first poke, which can come before the thread
+            // starts, already counts this download.
+            isRunning = true;
             mainThread = new Thread(download);
             mainThread.Start();
         }
