@@ -86,20 +86,26 @@ int BitBlt(void *hdst, int x, int y, int w, int h, void *hsrc, int xs, int ys, u
     return 1;
 }
 
-int AlphaBlend(void *hdst, int x, int y, int w, int h, void *hsrc, int xs, int ys, int ws, int hs, BLENDFUNCTION blend)
+/* Paints the source rectangle (xs, ys, ws, hs) of surface stretched over (x, y, w, h), blended over what is there. */
+static void stretch(cairo_t *cr, int x, int y, int w, int h, cairo_surface_t *surface, int xs, int ys, int ws, int hs, double alpha)
 {
-    cairo_t *cr = context(hdst);
-    if (!cr || !hsrc || ws <= 0 || hs <= 0)
-        return 0;
     cairo_save(cr);
     cairo_identity_matrix(cr);
     cairo_rectangle(cr, x, y, w, h);
     cairo_clip(cr);
     cairo_translate(cr, x, y);
     cairo_scale(cr, (double)w / ws, (double)h / hs);
-    cairo_set_source_surface(cr, source(hsrc), -xs, -ys);
-    cairo_paint_with_alpha(cr, blend.constant_alpha / 255.0);
+    cairo_set_source_surface(cr, surface, -xs, -ys);
+    cairo_paint_with_alpha(cr, alpha);
     cairo_restore(cr);
+}
+
+int AlphaBlend(void *hdst, int x, int y, int w, int h, void *hsrc, int xs, int ys, int ws, int hs, BLENDFUNCTION blend)
+{
+    cairo_t *cr = context(hdst);
+    if (!cr || !hsrc || ws <= 0 || hs <= 0)
+        return 0;
+    stretch(cr, x, y, w, h, source(hsrc), xs, ys, ws, hs, blend.constant_alpha / 255.0);
     return 1;
 }
 
@@ -123,13 +129,7 @@ int TransparentImage(void *hdst, int x, int y, int w, int h, void *hsrc, int xs,
                 row[i] = 0;
     }
     cairo_surface_mark_dirty(copy);
-    cairo_save(cr);
-    cairo_identity_matrix(cr);
-    cairo_translate(cr, x, y);
-    cairo_scale(cr, (double)w / ws, (double)h / hs);
-    cairo_set_source_surface(cr, copy, 0, 0);
-    cairo_paint(cr);
-    cairo_restore(cr);
+    stretch(cr, x, y, w, h, copy, 0, 0, ws, hs, 1.0);
     cairo_surface_destroy(copy);
     return 1;
 }
