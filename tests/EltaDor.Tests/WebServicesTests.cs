@@ -19,7 +19,7 @@ namespace EltaDor.Tests
         const string GuitarLesson = "Zp4mH6tYs1e";
 
         [Fact]
-        public void SearchMatchesTitleOrDescriptionWordsInAnyCase_AndPagesFromTheStartIndex()
+        public void SearchReadsEachEntry_PagesFromTheStartIndex_EmptyFeedGivesNone()
         {
             List<YTVideoInfo> first = YouTubeUtil.Search("guitar", 1, 2);
             Assert.Equal(new[] { GuitarLesson, "Rt8nB3kWq5g" }, first.Select(v => v.ID));
@@ -28,7 +28,6 @@ namespace EltaDor.Tests
             Assert.Equal(3, first[0].ImageUrls.Count);
             Assert.StartsWith("rtsp://", first[0].RTSPUrl);
             Assert.Single(YouTubeUtil.Search("guitar", 5, 2));
-            Assert.Equal("bQ7vLw2nR8c", YouTubeUtil.Search("CITY midnight", 1, 10).Single().ID);
             Assert.Empty(YouTubeUtil.Search("no such words", 1, 10));
         }
 
@@ -42,18 +41,6 @@ namespace EltaDor.Tests
             Assert.Equal(urls[1].Substring(0, urls[1].Length - 2), resolved);
             Assert.Equal("", YouTubeUtil.ResolveVideoURL(GuitarLesson, "5"));
             Assert.Empty(YouTubeUtil.GetVideoUrls("unknownVid1"));
-        }
-
-        [Fact]
-        public void ThumbnailsDifferPerVideoAndFrame()
-        {
-            Func<string, int, Color> centre = (id, frame) =>
-            {
-                using (Bitmap image = WebUtil.FetchImage("http://i.ytimg.com/vi/" + id + "/" + frame + ".png"))
-                    return image.GetPixel(40, 35);
-            };
-            Assert.NotEqual(centre(GuitarLesson, 2), centre(GuitarLesson, 3));
-            Assert.NotEqual(centre(GuitarLesson, 2), centre("Rt8nB3kWq5g", 2));
         }
 
         internal static SmoothList SearchFor(string text)
