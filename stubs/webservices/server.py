@@ -79,18 +79,22 @@ class Handler(BaseHTTPRequestHandler):
     def log_message(self, format, *values):
         sys.stderr.write("web services stand-in: %s\n" % (format % values))
 
-    def send(self, code, body, kind="text/plain", headers=()):
-        data = body.encode() if isinstance(body, str) else body
+    def head(self, code, kind, length, headers=()):
+        """The response line and headers; every connection closes after its response."""
         self.send_response(code)
         self.send_header("Content-Type", kind)
-        self.send_header("Content-Length", str(len(data)))
+        self.send_header("Content-Length", str(length))
         self.send_header("Connection", "close")
         self.send_header("Proxy-Connection", "close")
         for name, value in headers:
             self.send_header(name, value)
         self.end_headers()
-        self.wfile.write(data)
         self.close_connection = True
+
+    def send(self, code, body, kind="text/plain", headers=()):
+        data = body.encode() if isinstance(body, str) else body
+        self.head(code, kind, len(data), headers)
+        self.wfile.write(data)
 
     def do_CONNECT(self):
         host = self.path.split(":")[0]
@@ -157,15 +161,7 @@ class Handler(BaseHTTPRequestHandler):
             start = int(spec[6:].split("-")[0] or 0)
         if start >= size:
             return self.send(416, "", headers=[("Content-Range", "bytes */%d" % size)])
-        self.send_response(206 if spec else 200)
-        self.send_header("Content-Type", kind)
-        self.send_header("Content-Length", str(size - start))
-        if spec:
-            self.send_header("Content-Range", "bytes %d-%d/%d" % (start, size - 1, size))
-        self.send_header("Connection", "close")
-        self.send_header("Proxy-Connection", "close")
-        self.end_headers()
-        self.close_connection = True
+        self.head(206 if spec else 200, kind, size - start, [("Content-Range", "bytes %d-%d/%d" % (start, size - 1, size))] if spec else [])
         position = start
         while position < size:
             end = min(size, position + CHUNK)
