@@ -200,10 +200,12 @@ namespace EltaDor.SmoothUI
             // then blended over both at alpha 40, leaving a faint copy of the previous screen
             // behind the panel.
             instance.gBmp.Clear(Color.DimGray);            
-            instance.gBmp.FillRoundedRectangle(new Pen(Color.Black), Color.Black, instance.rect, new Size(7, 7));
+            using (Pen border = new Pen(Color.Black))
+                instance.gBmp.FillRoundedRectangle(border, Color.Black, instance.rect, new Size(7, 7));
             IntPtr hScreenDC = AlphaBlending.GetDC(IntPtr.Zero);
-            instance.gBmp.AlphaBlend(0, 0, instance.W, instance.H, Graphics.FromHdc(hScreenDC), 0, 0, instance.W, instance.H, 40);
-            AlphaBlending.DeleteDC(hScreenDC);
+            using (Graphics screen = Graphics.FromHdc(hScreenDC))
+                instance.gBmp.AlphaBlend(0, 0, instance.W, instance.H, screen, 0, 0, instance.W, instance.H, 40);
+            AlphaBlending.ReleaseDC(IntPtr.Zero, hScreenDC);
             // Blocks until a button sets DialogResult.
             return instance.ShowDialog();
         }
@@ -214,12 +216,16 @@ namespace EltaDor.SmoothUI
             // bitmap is then copied to the form. Each repaint draws the text again onto the same
             // pixels.
             gBmp.DrawIImage(alert, rect.X + 3, rect.Y + 5);
-            gBmp.DrawLine(new Pen(Color.Gray), rect.X + 5, rect.Y + headerHeight, rect.X + rect.Width - 10, rect.Y + headerHeight);
+            using (Pen line = new Pen(Color.Gray))
+                gBmp.DrawLine(line, rect.X + 5, rect.Y + headerHeight, rect.X + rect.Width - 10, rect.Y + headerHeight);
             SizeF sf = gBmp.MeasureString(Title, titleFont);
-            gBmp.DrawString(Title, titleFont, new SolidBrush(Color.White), new RectangleF(rect.X + (rect.Width - sf.Width) / 2, rect.Y + (headerHeight - sf.Height) / 2, sf.Width, sf.Height));
-            // The message area starts below the header line and excludes one button height at the
-            // bottom.
-            gBmp.DrawString(Text, this.Font, new SolidBrush(Color.White), new Rectangle(rect.X + 10, rect.Y + headerHeight + 5, rect.Width - 20, rect.Height - (headerHeight + OkButton.Height)));
+            using (SolidBrush white = new SolidBrush(Color.White))
+            {
+                gBmp.DrawString(Title, titleFont, white, new RectangleF(rect.X + (rect.Width - sf.Width) / 2, rect.Y + (headerHeight - sf.Height) / 2, sf.Width, sf.Height));
+                // The message area starts below the header line and excludes one button height at
+                // the bottom.
+                gBmp.DrawString(Text, this.Font, white, new Rectangle(rect.X + 10, rect.Y + headerHeight + 5, rect.Width - 20, rect.Height - (headerHeight + OkButton.Height)));
+            }
             g.BitBlt(bmp);
         }
         protected override void OnPaintBackground(PaintEventArgs e)

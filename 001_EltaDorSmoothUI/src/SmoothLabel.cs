@@ -175,8 +175,7 @@ namespace EltaDor.SmoothUI
         #region Properties
 
         /// <summary>
-        /// Hides Control.BackColor. Setting it rebuilds the cached background but does not request
-        /// a repaint.
+        /// Hides Control.BackColor. Setting it rebuilds the cached background and repaints.
         /// </summary>
         public GlossyColor BackColor
         {
@@ -188,6 +187,7 @@ namespace EltaDor.SmoothUI
             {
                 backColor = value;
                 updateBackground();
+                Invalidate();
             }
         }
 
@@ -201,6 +201,7 @@ namespace EltaDor.SmoothUI
             {
                 if (textColor == value) return;
                 textColor = value;
+                brushText.Dispose();
                 brushText = new SolidBrush(textColor);
             }
         }
@@ -214,8 +215,7 @@ namespace EltaDor.SmoothUI
         }
 
         /// <summary>
-        /// Hides Control.Text. Setting it does not remeasure textRect, which keeps its old position
-        /// until the next resize.
+        /// Hides Control.Text. Setting it remeasures textRect and repaints.
         /// </summary>
         public string Text
         {
@@ -223,6 +223,8 @@ namespace EltaDor.SmoothUI
             set
             {
                 text = value;
+                updateTextRectangle();
+                Invalidate();
             }
         }
 
@@ -252,6 +254,23 @@ namespace EltaDor.SmoothUI
         /// </summary>
         protected override void OnPaintBackground(PaintEventArgs e)
         {
+        }
+
+        /// <summary>
+        /// The background is not disposed here because SharedResources owns it.
+        /// </summary>
+        protected override void Dispose(bool disposing)
+        {
+            // bmp and g are still null when the label was never sized.
+            try
+            {
+                g.Dispose();
+                bmp.Dispose();
+            }
+            catch { }
+            borderPen.Dispose();
+            brushText.Dispose();
+            base.Dispose(disposing);
         }
     }
 }

@@ -127,6 +127,8 @@ namespace EltaDor.SmoothUI
             for (int i = 0; i < items.Count; i++)
                 items[i].Dispose();
             items.Clear();
+            if (!suspended)
+                RefreshItems();
         }
 
         /// <summary>
@@ -143,10 +145,18 @@ namespace EltaDor.SmoothUI
                     animationTimer.Enabled = false;
                     waitTimer.Enabled = false;
                     Clear();
-                    bmp.Dispose();
-                    g.Dispose();
+                    // bmp and g are still null when the list was never sized.
+                    if (bmp != null)
+                        bmp.Dispose();
+                    if (g != null)
+                        g.Dispose();
                     waitCursor.Dispose();
                     waitCursorMask.Dispose();
+                    if (waitPic != null)
+                        waitPic.Dispose();
+                    grayBrush.Dispose();
+                    waitTimer.Dispose();
+                    animationTimer.Dispose();
                 }
             }
             finally
@@ -479,6 +489,9 @@ namespace EltaDor.SmoothUI
             {
                 SetViewportOrgEx(pHDC, items[index].X, items[index].Y, out oldPoint);
                 items[index].OnPaint(gr);
+                // The origin goes back, so later drawing on the backbuffer, such as the scrollbar,
+                // lands where it is meant.
+                SetViewportOrgEx(pHDC, oldPoint.X, oldPoint.Y, out oldPoint);
             }
             g.ReleaseHdc(pHDC);
         }
@@ -675,8 +688,10 @@ namespace EltaDor.SmoothUI
             lastY = e.Y;
             if (animationTimer.Enabled == true)
             {//stops animation
-                // A touch during a flick only stops it; it does not select.
+                // A touch during a flick only stops it; it does not select. Treated as a drag, its
+                // release neither changes the focus nor clicks the selected item.
                 StopAnimation();
+                thresholdExceeded = true;
                 return;
             }
             

@@ -310,6 +310,7 @@ namespace EltaDor.SmoothUI
                 if (value == backColor)
                     return;
                 backColor = value;
+                brushBack.Dispose();
                 brushBack = new SolidBrush(backColor);
             }
         }
@@ -328,6 +329,7 @@ namespace EltaDor.SmoothUI
                 if (value == textColor)
                     return;
                 textColor = value;
+                brushText.Dispose();
                 brushText = new SolidBrush(textColor);
             }
         }
@@ -358,13 +360,16 @@ namespace EltaDor.SmoothUI
                     // breaks once any of them is disposed.
                     if (Font != null)
                         Font.Dispose();
+                    brushText.Dispose();
+                    brushBack.Dispose();
                 }
                 finally
                 {
                     base.Dispose(disposing);
                 }
             }
-            base.Dispose(disposing);
+            else
+                base.Dispose(disposing);
         }
         #endregion
         #region Fonts

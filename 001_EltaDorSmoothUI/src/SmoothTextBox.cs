@@ -68,6 +68,7 @@ namespace EltaDor.SmoothUI
                 if (this.textColorFocused == value)
                     return;
                 this.textColorFocused = value;
+                this.textFocusedBrush.Dispose();
                 this.textFocusedBrush = new SolidBrush(this.textColorFocused);
             }
         }
@@ -88,7 +89,7 @@ namespace EltaDor.SmoothUI
                 this.backColorFocused = value;
                 // Clearing lastSize makes OnResize skip its unchanged-size early return, so the
                 // focused background is rebuilt in the new color without the control changing
-                // size.
+                // size. SmoothActionBox checks this lastSize as well as its own.
                 lastSize = new Size();
                 OnResize(EventArgs.Empty);
             }
@@ -174,6 +175,9 @@ namespace EltaDor.SmoothUI
             try
             {
                 string insertText = (string)Clipboard.GetDataObject().GetData(typeof(string));
+                // Without text on the clipboard the selection stays as it is.
+                if (insertText == null)
+                    return;
                 int curPos = textBox.SelectionStart;
                 deleteItem_Click(sender, e);
 
@@ -186,7 +190,7 @@ namespace EltaDor.SmoothUI
         }
         #endregion
 
-        Size lastSize;
+        protected Size lastSize;
         /// <summary>
         /// Reisize event calculates the region, font size, height of textbox
         /// </summary>
@@ -199,7 +203,7 @@ namespace EltaDor.SmoothUI
                 return;
             // lastSize is stored before any of the Height assignments below, which can raise
             // OnResize again while this call is still running.
-            lastSize = Size;
+            Size size = lastSize = Size;
             base.OnResize(e);
             int targetHeight;
             if (SmoothDrawing.IsQVGA)
@@ -218,6 +222,9 @@ namespace EltaDor.SmoothUI
             // box gives a minimum height of 49.
             int tmpHeight = textBox.Height + 30;
             Height = Height < tmpHeight ? tmpHeight : Height;
+            // A changed Height raised OnResize again, and that call has laid out the new size.
+            if (Size != size)
+                return;
 
             // Any exception from disposing the previous buffer is swallowed, including when it
             // does not exist yet.
@@ -257,6 +264,8 @@ namespace EltaDor.SmoothUI
 
             // textBitmap holds a snapshot of the inner box for transitions. It starts white until
             // a capture is taken.
+            if (textBitmap != null)
+                textBitmap.Dispose();
             textBitmap = new Bitmap(textBoxRect.Width, textBoxRect.Height);
             using (Graphics tmpG = Graphics.FromImage(textBitmap))
             {
@@ -306,9 +315,10 @@ namespace EltaDor.SmoothUI
 
                 backTextBox = new Bitmap(Width, Height);
                 using (Graphics graphics = Graphics.FromImage(backTextBox))
+                using (Pen frame = new Pen(Color.Gray))
                 {
                     AlphaBlending.BitBlt(graphics, background);
-                    SmoothDrawing.FillRoundedRectangle(graphics, new Pen(Color.Gray), Color.White, rect, new Size(5, 5));
+                    SmoothDrawing.FillRoundedRectangle(graphics, frame, Color.White, rect, new Size(5, 5));
                 }
 
                 try { backFocusedTextBox.Dispose(); }
@@ -316,9 +326,10 @@ namespace EltaDor.SmoothUI
 
                 backFocusedTextBox = new Bitmap(Width, Height);
                 using (Graphics graphicsOne = Graphics.FromImage(backFocusedTextBox))
+                using (Pen frame = new Pen(Color.Gray))
                 {
                     AlphaBlending.BitBlt(graphicsOne, backFocused);
-                    SmoothDrawing.FillRoundedRectangle(graphicsOne, new Pen(Color.Gray), Color.White, rect, new Size(5, 5));
+                    SmoothDrawing.FillRoundedRectangle(graphicsOne, frame, Color.White, rect, new Size(5, 5));
                 }
             }
         }
@@ -407,7 +418,7 @@ namespace EltaDor.SmoothUI
                         // snapshot.
                         AlphaBlending.BitBlt(hdcDest, 0, 0, textBoxRect.Width, textBoxRect.Height, hdcSrc, 0, 0, AlphaBlending.TernaryRasterOperations.SRCCOPY);
                         g.ReleaseHdc(hdcDest);
-                        AlphaBlending.DeleteDC(hdcSrc);
+                        AlphaBlending.ReleaseDC(textBox.Handle, hdcSrc);
                     }
                 }
                 p.Graphics.DrawImage(textBitmap, textBoxRect.X, textBoxRect.Y);
@@ -475,6 +486,7 @@ namespace EltaDor.SmoothUI
             catch { }
             try{ textBitmap.Dispose();}
             catch{}
+            textFocusedBrush.Dispose();
             base.Dispose(disposing);
         }
     }
@@ -521,9 +533,10 @@ namespace EltaDor.SmoothUI
 
                 backTextBox = new Bitmap(Width, Height);
                 using (Graphics graphics = Graphics.FromImage(backTextBox))
+                using (Pen frame = new Pen(Color.Gray))
                 {
                     AlphaBlending.BitBlt(graphics, background);
-                    SmoothDrawing.FillRoundedRectangle(graphics, new Pen(Color.Gray), Color.White, rect, new Size(5, 5));
+                    SmoothDrawing.FillRoundedRectangle(graphics, frame, Color.White, rect, new Size(5, 5));
                 }
 
                 try { backFocusedTextBox.Dispose(); }
@@ -531,27 +544,32 @@ namespace EltaDor.SmoothUI
 
                 backFocusedTextBox = new Bitmap(Width, Height);
                 using (Graphics graphicsOne = Graphics.FromImage(backFocusedTextBox))
+                using (Pen frame = new Pen(Color.Gray))
                 {
                     AlphaBlending.BitBlt(graphicsOne, backFocused);
-                    SmoothDrawing.FillRoundedRectangle(graphicsOne, new Pen(Color.Gray), Color.White, rect, new Size(5, 5));
+                    SmoothDrawing.FillRoundedRectangle(graphicsOne, frame, Color.White, rect, new Size(5, 5));
                 }
             }
         }
         /// <summary>
-        /// This is a separate field from the base class's private lastSize. Each class guards its
-        /// own OnResize.
+        /// This is a separate field from the base class's lastSize. Each class guards its own
+        /// OnResize; a base lastSize cleared by BackColorFocused lets this one through as well.
         /// </summary>
-        Size lastSize;
+        new Size lastSize;
         /// <summary>
         /// Resize event ,to calc the icon rect
         /// </summary>
         /// <param name="e"></param>
         protected override void OnResize(EventArgs e)
         {
-            if (Size == lastSize || Width == 0 || Height == 0)
+            if ((Size == lastSize && Size == base.lastSize) || Width == 0 || Height == 0)
                 return;
-            lastSize = Size;
+            Size size = lastSize = Size;
             base.OnResize(e);
+            // A Height set by the base layout raised OnResize again, and that call has laid out
+            // the new size and given the icon its space.
+            if (Size != size)
+                return;
             // The icon is loaded only on resize, so a later change to Icon shows after the next
             // size change.
             if (SmoothDrawing.IsQVGA)
@@ -581,6 +599,7 @@ namespace EltaDor.SmoothUI
             // The hit area for the action runs from the box's right edge to the control's right
             // edge, at full height.
             IconRect = new Rectangle(textBoxRect.X + textBoxRect.Width, 0, Width - (textBoxRect.X + textBoxRect.Width), Height);
+            textBitmap.Dispose();
             textBitmap = new Bitmap(textBoxRect.Width, textBoxRect.Height);
             using (Graphics graphicsOne = Graphics.FromImage(textBitmap))
             {
@@ -619,7 +638,8 @@ namespace EltaDor.SmoothUI
             else
                 AlphaBlending.BitBlt(g, icon, textBoxRect.X + textBoxRect.Width+8, textBoxRect.Y+3);
             // Draws a separator 1 px right of the box, between the text and the icon.
-            g.DrawLine(new Pen(Color.Gray, 1), textBoxRect.X + textBoxRect.Width + 1, textBoxRect.Y, textBoxRect.X + textBoxRect.Width + 1, textBoxRect.Y + textBoxRect.Height);
+            using (Pen separator = new Pen(Color.Gray, 1))
+                g.DrawLine(separator, textBoxRect.X + textBoxRect.Width + 1, textBoxRect.Y, textBoxRect.X + textBoxRect.Width + 1, textBoxRect.Y + textBoxRect.Height);
         }
 
         /// <summary>

@@ -20,7 +20,8 @@ namespace EltaDor.SmoothUI
         protected override void OnResize(EventArgs e)
         {
             // Setting Height and Width below raises Resize again. The recursion stops once the
-            // computed size equals the current one, because of the size guard in the base class.
+            // computed size equals the current one, because of the size guard in the base class,
+            // so Height is set once, to its final value.
             base.OnResize(e);
             ImageInfo inf1 = new ImageInfo();
             if (img1 != null) inf1 = IImaging.GetIImageInfo(img1);
@@ -30,8 +31,8 @@ namespace EltaDor.SmoothUI
 
             // Requires a Parent. The height is an eighth of the parent, raised to the tallest
             // image: a parent 320 high gives 40, and a 48 px image raises it to 48.
-            Height = Parent.Height / 8;
-            Height = Height > inf1.Height && Height > inf2.Height ? Height : Math.Max(inf1.Height, inf2.Height);
+            int height = Parent.Height / 8;
+            Height = height > inf1.Height && height > inf2.Height ? height : Math.Max(inf1.Height, inf2.Height);
             Width = Parent.Width;
             if (img1 != null)
             {

@@ -6,7 +6,8 @@
  * Under Mono an HDC is libgdiplus's GpGraphics pointer, whose first fields are
  * `int backend; cairo_t *ct;`, so the drawing calls draw with cairo on the context behind the HDC.
  * SetViewportOrgEx moves the HDC's surface by its device offset; a surface is put back to offset
- * 0 before it is blitted from. The window calls and the idle timer do nothing and report success.
+ * 0 before it is blitted from. GetDC hands out a DC on a blank bitmap and ReleaseDC frees it. The
+ * other window calls and the idle timer do nothing and report success.
  */
 #include <cairo.h>
 #include <stdint.h>
@@ -157,7 +158,9 @@ int GradientFill(void *hdc, TRIVERTEX *vertex, uint32_t nvertex, GRADIENT_RECT *
     return 1;
 }
 
-static GdiObject *selected_pen, *selected_brush;
+/* As in GDI, a DC starts with a stock pen and brush, and a selected object is not deleted. */
+static GdiObject stock_pen = {1, 0, 1, 0}, stock_brush = {0, 0, 0, 0xFFFFFF};
+static GdiObject *selected_pen = &stock_pen, *selected_brush = &stock_brush;
 
 void *CreatePen(int style, int width, uint32_t color)
 {
@@ -175,7 +178,9 @@ void *CreateSolidBrush(uint32_t color)
 
 void *SelectObject(void *hdc, GdiObject *object)
 {
-    GdiObject **slot = object && object->is_pen ? &selected_pen : &selected_brush;
+    if (!object)
+        return NULL;
+    GdiObject **slot = object->is_pen ? &selected_pen : &selected_brush;
     GdiObject *old = *slot;
     *slot = object;
     return old;
@@ -183,8 +188,8 @@ void *SelectObject(void *hdc, GdiObject *object)
 
 int DeleteObject(GdiObject *object)
 {
-    if (object == selected_pen) selected_pen = NULL;
-    if (object == selected_brush) selected_brush = NULL;
+    if (!object || object == selected_pen || object == selected_brush || object == &stock_pen || object == &stock_brush)
+        return 0;
     free(object);
     return 1;
 }
@@ -220,17 +225,13 @@ int RoundRect(void *hdc, int left, int top, int right, int bottom, int ew, int e
         cairo_close_path(cr);
     } else
         cairo_rectangle(cr, x, y, w, h);
-    if (selected_brush) {
-        set_colorref(cr, selected_brush->color);
-        cairo_fill_preserve(cr);
-    }
-    if (selected_pen) {
-        set_colorref(cr, selected_pen->color);
-        cairo_set_line_width(cr, selected_pen->width);
-        double dash = 4;
-        cairo_set_dash(cr, &dash, selected_pen->style == 1 ? 1 : 0, 0);
-        cairo_stroke(cr);
-    }
+    set_colorref(cr, selected_brush->color);
+    cairo_fill_preserve(cr);
+    set_colorref(cr, selected_pen->color);
+    cairo_set_line_width(cr, selected_pen->width);
+    double dash = 4;
+    cairo_set_dash(cr, &dash, selected_pen->style == 1 ? 1 : 0, 0);
+    cairo_stroke(cr);
     cairo_restore(cr);
     return 1;
 }
@@ -266,7 +267,7 @@ void *GetDC(void *hwnd)
 
 void *GetWindowDC(void *hwnd) { return GetDC(hwnd); }
 
-void *DeleteDC(void *hdc)
+int ReleaseDC(void *hwnd, void *hdc)
 {
     for (Dc **p = &dcs; *p; p = &(*p)->next)
         if ((*p)->graphics == hdc) {
@@ -275,10 +276,14 @@ void *DeleteDC(void *hdc)
             GdipDeleteGraphics(dc->graphics);
             GdipDisposeImage(dc->bitmap);
             free(dc);
-            return (void *)1;
+            return 1;
         }
-    return NULL;
+    return 0;
 }
+
+/* Deletes only DCs made by CreateCompatibleDC, which nothing here makes; those of GetDC go back
+   through ReleaseDC. */
+void *DeleteDC(void *hdc) { return NULL; }
 
 typedef int (*WNDENUMPROC)(void *hwnd, uint32_t lparam);
 int EnumWindows(WNDENUMPROC callback, uint32_t lparam) { return 1; }

@@ -105,6 +105,12 @@ namespace EltaDor.SmoothUI.Utility
         public static extern IntPtr DeleteDC(IntPtr hDc);
 
         /// <summary>
+        /// Gives back a DC that GetDC or GetWindowDC handed out.
+        /// </summary>
+        [DllImport("coredll.dll")]
+        public static extern int ReleaseDC(IntPtr hWnd, IntPtr hDc);
+
+        /// <summary>
         /// [DLLIMPORT("coredll.dll")] An API call for drawing bitmaps with per-pixel alpha blending. AlphaBlend's source bitmap must be 32BPP and is generally a memory DC.
         /// </summary> 
         [DllImport("coredll.dll")]

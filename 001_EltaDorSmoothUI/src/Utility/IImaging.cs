@@ -97,16 +97,23 @@ namespace EltaDor.SmoothUI.Utility
         /// </summary>
         public static void DrawIImage(this Graphics g, IImage iimage, int X, int Y)
         {
-            // Any exception while drawing is swallowed, and the image is simply not drawn.
+            // Any exception while drawing is swallowed, and the image is simply not drawn. The HDC
+            // is released whatever Draw does.
             try
             {
                 ImageInfo ii;
                 iimage.GetImageInfo(out ii);
 
                 IntPtr hdc = g.GetHdc();
-                Rectangle rect = new Rectangle(X, Y, X + ii.Width, Y + ii.Height);
-                iimage.Draw(hdc, ref rect, IntPtr.Zero);
-                g.ReleaseHdc(hdc);
+                try
+                {
+                    Rectangle rect = new Rectangle(X, Y, X + ii.Width, Y + ii.Height);
+                    iimage.Draw(hdc, ref rect, IntPtr.Zero);
+                }
+                finally
+                {
+                    g.ReleaseHdc(hdc);
+                }
             }
             catch
             {

@@ -138,6 +138,7 @@ namespace EltaDor.SmoothUI.Utility
             int penStyle = border.DashStyle == System.Drawing.Drawing2D.DashStyle.Solid ? PS_SOLID : PS_DASH;
             IntPtr hPen = CreatePen(penStyle, (int)border.Width, GetColorRef(border.Color));
             IntPtr hBrush = CreateSolidBrush(GetColorRef(color));
+            IntPtr oldPen = IntPtr.Zero, oldBrush = IntPtr.Zero;
             try
             {
                 // Moves the brush origin to the rectangle's top-left corner and keeps the previous
@@ -145,14 +146,17 @@ namespace EltaDor.SmoothUI.Utility
                 SetBrushOrgEx(hdc, rectangle.Left, rectangle.Top, ref bp);
 
                 // RoundRect draws with whatever pen and brush are selected into the DC.
-                SelectObject(hdc, hPen);
-                SelectObject(hdc, hBrush);
+                oldPen = SelectObject(hdc, hPen);
+                oldBrush = SelectObject(hdc, hBrush);
                 RoundRect(hdc, rectangle.Left, rectangle.Top, rectangle.Right, rectangle.Bottom, ellipseSize.Width, ellipseSize.Height);
             }
             finally
             {
-                SetBrushOrgEx(hdc, bp.Y, bp.X, ref bp);
-                // The pen and brush are created on each call, so they are deleted on each call.
+                SetBrushOrgEx(hdc, bp.X, bp.Y, ref bp);
+                // The pen and brush are created on each call, so they are deleted on each call,
+                // once the previous ones are selected back: a selected object is not deleted.
+                SelectObject(hdc, oldPen);
+                SelectObject(hdc, oldBrush);
                 DeleteObject(hPen);
                 DeleteObject(hBrush);
                 graphics.ReleaseHdc(hdc);
