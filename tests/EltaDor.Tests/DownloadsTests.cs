@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
@@ -165,6 +166,81 @@ namespace EltaDor.Tests
                 Downloaders[0].Thread.Join();
                 PauseOrResume(row);
                 AssertDownloaded(row, "Guitar Solo Practice.flv", "Rt8nB3kWq5g:5", 800000);
+            });
+        }
+
+        /// <summary>
+        /// A proxy on this machine that answers the video info with one stream, and sends that
+        /// stream whole whatever range is asked.
+        /// </summary>
+        static TcpListener ServeIgnoringRanges(byte[] body)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            string map = "url=" + Uri.EscapeDataString("http://r1.googlevideo.com/videoplayback?id=wholeVideo1&itag=18&sig=1") + "&itag=18";
+            byte[] info = Encoding.ASCII.GetBytes("status=ok&url_encoded_fmt_stream_map=" + Uri.EscapeDataString(map));
+            new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                        using (TcpClient client = listener.AcceptTcpClient())
+                        using (NetworkStream stream = client.GetStream())
+                        {
+                            var reader = new StreamReader(stream, Encoding.ASCII);
+                            string request = reader.ReadLine(), header;
+                            while (!string.IsNullOrEmpty(header = reader.ReadLine())) { }
+                            byte[] content = request.Contains("get_video_info") ? info : body;
+                            byte[] head = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: " + content.Length + "\r\nConnection: close\r\n\r\n");
+                            stream.Write(head, 0, head.Length);
+                            stream.Write(content, 0, content.Length);
+                        }
+                }
+                catch (Exception) { } // stopped
+            }) { IsBackground = true }.Start();
+            return listener;
+        }
+
+        [Fact]
+        public void ResumeFromAServerThatIgnoresTheRangeKeepsOnlyTheWholeFile()
+        {
+            TcpListener server = ServeIgnoringRanges(StreamBytes("whole", 40000));
+            IWebProxy proxy = WebRequest.DefaultWebProxy;
+            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + ((IPEndPoint)server.LocalEndpoint).Port);
+            try
+            {
+                Ui.Run(() =>
+                {
+                    var video = new YTVideoInfo { ID = "wholeVideo1", Title = "Whole", FMT = "18", FileFormat = "mp4" };
+                    video.DownloadPath = Partial(video);
+                    Directory.CreateDirectory(Path.GetDirectoryName(video.DownloadPath));
+                    File.WriteAllBytes(video.DownloadPath, new byte[1000]);
+                    Downloads.Instance.AddDownload(video, true);
+                    AssertDownloaded((DownloadListItem)Rows.Single(), "Whole.mp4", "whole", 40000);
+                });
+            }
+            finally
+            {
+                WebRequest.DefaultWebProxy = proxy;
+                server.Stop();
+            }
+        }
+
+        [Fact]
+        public void ConnectionErrorLeavesTheListFreeWhileItsRowIsUpdated()
+        {
+            Ui.Run(() =>
+            {
+                DownloadListItem row = Add(Video("city lights", "34", "flv"));
+                PauseOrResume(row);
+                var worker = new Thread(() => Ui.Call(Downloads.Instance, "downloader_ConnectionError", Downloaders[0], new EventArgs<string>("Error: Connection Error!")));
+                worker.Start();
+                Thread.Sleep(300);
+                bool free = Monitor.TryEnter(Downloaders, 3000);
+                if (free)
+                    Monitor.Exit(Downloaders);
+                Assert.True(free);
+                Ui.PumpUntil(() => row.CurrentStatus == "Error: Connection Error!");
             });
         }
 

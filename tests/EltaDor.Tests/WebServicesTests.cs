@@ -38,7 +38,7 @@ namespace EltaDor.Tests
             Assert.Equal(new[] { "18", "22", "37", "140" }, urls.Select(u => WebUtil.GetUrlParam(u, "itag")));
             Assert.All(urls, u => Assert.Contains("&fallback_host=", u));
             string resolved = YouTubeUtil.ResolveVideoURL(GuitarLesson, "22");
-            Assert.Equal(urls[1].Substring(0, urls[1].Length - 2), resolved);
+            Assert.Equal(urls[1].Substring(0, urls[1].LastIndexOf(',')), resolved);
             Assert.Equal("", YouTubeUtil.ResolveVideoURL(GuitarLesson, "5"));
             Assert.Empty(YouTubeUtil.GetVideoUrls("unknownVid1"));
         }
@@ -85,7 +85,7 @@ namespace EltaDor.Tests
         }
 
         [Fact]
-        public void SearchPageSaysWhenTheTextIsEmptyOrTheServiceUnreachable()
+        public void SearchPageSaysWhenTheTextIsEmptyTheServiceUnreachableOrAVideoWithoutFormats()
         {
             Ui.Run(() =>
             {
@@ -100,6 +100,9 @@ namespace EltaDor.Tests
                 {
                     WebRequest.DefaultWebProxy = proxy;
                 }
+                var gone = new SearchListItem("Gone") { VideoInfo = new YTVideoInfo { ID = "unknownVid1" } };
+                Assert.Equal("Connection Error !", Ui.AnswerMessageBox(DialogResult.OK, () => { Ui.Call(Search.Instance, "item_Click", gone, null); WaitForSearchThread(); }));
+                Assert.False(((SmoothList)Ui.Field(Search.Instance, "listSearch")).IsWaiting);
             });
         }
 

@@ -101,9 +101,9 @@ namespace EltaDor.SmoothYoutubeDownloader {
                 // Cached per key and size, so every item of the same size shares one bitmap and it
                 // is built only once.
                 if (SharedResources.Instance[progressBackKey, Width, Height] == null) {
-                    Bitmap b = new Bitmap(Width-20, 8);
+                    Bitmap b = new Bitmap(Width-18, 8);
                     using (Graphics g = Graphics.FromImage(b)) {
-                        SmoothDrawing.FillGlossy(g, 0, 0, Width-20, 8, GlossyColor.GlossyWhite);
+                        SmoothDrawing.FillGlossy(g, 0, 0, Width-18, 8, GlossyColor.GlossyWhite);
                     }
 
                     SharedResources.Instance[progressBackKey, Width, Height] = b;
@@ -286,8 +286,8 @@ namespace EltaDor.SmoothYoutubeDownloader {
         protected override void OnMouseDown(MouseEventArgs e) {
             base.OnMouseDown(e);
             // Both checks run, but the two rectangles do not overlap, so one tap raises at most
-            // one event.
-            if (pauseRect.Contains(e.X, e.Y) && PauseResumeClicked != null) 
+            // one event. A finished item shows no pause button.
+            if (!isDone && pauseRect.Contains(e.X, e.Y) && PauseResumeClicked != null) 
                 PauseResumeClicked(this, EventArgs.Empty);
             if (cancelRect.Contains(e.X, e.Y) && CancelClicked != null) 
                 CancelClicked(this, EventArgs.Empty);

@@ -83,9 +83,9 @@ namespace EltaDor.SmoothYoutubeDownloader {
                 mainThread.Abort();
             } catch {
             }
-            // A running thread deletes the file itself in its finally block. A paused download has
-            // no thread left, so the file is deleted here.
-            if (IsPaused)
+            // A running thread deletes the file itself in its finally block. A paused download, or
+            // one stopped by an error, has no thread left, so the file is deleted here.
+            if (IsPaused || (IsRunning && !mainThread.IsAlive))
                 try {
                     File.Delete(path);
                 } catch { }
@@ -210,7 +210,7 @@ namespace EltaDor.SmoothYoutubeDownloader {
 
                 req = (HttpWebRequest)HttpWebRequest.Create(video_url);
                 req.Timeout = 20000;
-                req.AddRange(Convert.ToInt32(existLen));
+                req.AddRange(existLen);
 
                 try {
                     resp = (HttpWebResponse)req.GetResponse();
@@ -219,6 +219,10 @@ namespace EltaDor.SmoothYoutubeDownloader {
                 }
 
 
+                // A server that ignores the range sends the whole file, which then replaces the
+                // partial one.
+                if (resp.StatusCode != HttpStatusCode.PartialContent)
+                    existLen = 0;
                 stream = resp.GetResponseStream();
 
                 try {
@@ -259,7 +263,11 @@ namespace EltaDor.SmoothYoutubeDownloader {
                 if (DownloadComplete != null)
                     DownloadComplete(this, EventArgs.Empty);
 
-            } catch { } finally {
+            } catch (Exception e) {
+                // Error has already reported its own failures, and a pause or cancel is no failure.
+                if (e.GetType() != typeof(Exception) && !canceled && !paused)
+                    try { Error(e.Message); } catch { }
+            } finally {
                 updated = false;
                 // After a pause or an error, isRunning stays true. It clears only on cancel or
                 // completion.
@@ -288,7 +296,9 @@ namespace EltaDor.SmoothYoutubeDownloader {
                     newName= TextUtil.GetUniqueFilePath(newName);
                     try {
                         File.Move(path, newName);
-                    } catch { }
+                    } catch (Exception e) {
+                        try { Error(e.Message); } catch { }
+                    }
                 }
             }
         }

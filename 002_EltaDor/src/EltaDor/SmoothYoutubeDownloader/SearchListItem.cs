@@ -186,13 +186,21 @@ namespace EltaDor.SmoothYoutubeDownloader
         }
 
         /// <summary>
-        /// Stops the timer, disposes the thumbnails and aborts any fetch still running.
+        /// Stops the timer, aborts any fetch still running and disposes the thumbnails.
         /// </summary>
         protected override void Dispose(bool disposing)
         {
             if (timer != null)
             {
                 timer.Dispose();
+            }
+
+            try
+            {
+                tImages.Abort();
+            }
+            catch
+            {
             }
 
             if (images != null)
@@ -204,14 +212,6 @@ namespace EltaDor.SmoothYoutubeDownloader
                         img.Dispose();
                     }
                 }
-            }
-
-            try
-            {
-                tImages.Abort();
-            }
-            catch
-            {
             }
             base.Dispose(disposing);
         }

@@ -162,14 +162,15 @@ namespace EltaDor.SmoothYoutubeDownloader.Pages
 
         /// <summary>
         /// The row is found through Tag, which removeFromList keeps current. The UI is changed
-        /// through Invoke.
+        /// through BeginInvoke, so the download thread never waits for the UI thread, which may be
+        /// joining it or waiting for the lock.
         /// </summary>
         private void downloader_DownloadComplete(object sender, EventArgs e)
         {
             Downloader downloader = (Downloader)sender;
             int index = (int)downloader.Tag;
             DownloadListItem dli = (DownloadListItem)listDownloads.Items[index];
-            this.Invoke(new MethodInvoker(delegate()
+            this.BeginInvoke(new MethodInvoker(delegate()
             {
                 dli.IsDone = true;
                 dli.CurrentFilePercentage = 100;
@@ -188,7 +189,7 @@ namespace EltaDor.SmoothYoutubeDownloader.Pages
                 Downloader downloader = (Downloader)sender;
                 int index = (int)downloader.Tag;
                 DownloadListItem dli = (DownloadListItem)listDownloads.Items[index];
-                this.Invoke(new MethodInvoker(delegate()
+                this.BeginInvoke(new MethodInvoker(delegate()
                 {
                     dli.IsPaused = true;
                     dli.CurrentStatus = e.Value;
@@ -202,7 +203,7 @@ namespace EltaDor.SmoothYoutubeDownloader.Pages
                 int index = (int)downloader.Tag;
                 DownloadListItem dli = (DownloadListItem)listDownloads.Items[index];
                 dli.CurrentFilePercentage = downloader.CurrentFilePercentage;
-                this.Invoke(new MethodInvoker(delegate()
+                this.BeginInvoke(new MethodInvoker(delegate()
                 {
                     dli.CurrentStatus = string.Format("Speed: {0} KB/s, Downloaded: {1}/{2} MB", downloader.CurrentSpeed, downloader.Read, downloader.FileSize);
                 }));

@@ -204,6 +204,10 @@ namespace EltaDor.SmoothYoutubeDownloader.Pages
             {
                 this.Invoke(new MethodInvoker(delegate() { FormatsPage.Instance.UpdateFormats(videoInfo, urls); listSearch.Wait(false); FormatsPage.Instance.GoTo(TransitionDirection.LeftToRight); }));
             }
+            else
+            {
+                this.Invoke(new MethodInvoker(delegate() { listSearch.Wait(false); MessageBoxSmooth.Show("Connection Error !"); }));
+            }
         }
 
         private void lblSearch_MouseDown(object sender, MouseEventArgs e)

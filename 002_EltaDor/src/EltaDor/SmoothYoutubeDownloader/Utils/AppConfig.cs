@@ -37,14 +37,15 @@ namespace EltaDor.SmoothYoutubeDownloader.Utils
         /// </summary>
         private static object getValue(string keyName, object defaultValue)
         {
-            RegistryKey key = Registry.CurrentUser.OpenSubKey(SubKeyName);
-
-            if ((key == null) || (key.GetValue(keyName) == null))
+            using (RegistryKey key = Registry.CurrentUser.OpenSubKey(SubKeyName))
             {
-                return defaultValue;
-            }
+                if ((key == null) || (key.GetValue(keyName) == null))
+                {
+                    return defaultValue;
+                }
 
-            return key.GetValue(keyName);
+                return key.GetValue(keyName);
+            }
         }
 
         /// <summary>

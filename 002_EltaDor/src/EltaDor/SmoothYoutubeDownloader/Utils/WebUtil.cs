@@ -84,9 +84,11 @@ namespace EltaDor.SmoothYoutubeDownloader.Utils
                 res = null;
                 res = req.GetResponse();
 
-                // we will read data via the response stream
+                // we will read data via the response stream; the bitmap is a copy, since an image
+                // read from a stream needs that stream for as long as it lives
                 stream = res.GetResponseStream();
-                bitmap = new System.Drawing.Bitmap(stream);
+                using (Bitmap image = new System.Drawing.Bitmap(stream))
+                    bitmap = new System.Drawing.Bitmap(image);
             }
             catch (System.Exception rex)
             {

@@ -22,7 +22,7 @@ namespace EltaDor.SmoothYoutubeDownloader.Utils
                 return list;
             }
 
-            string url = "https://gdata.youtube.com/feeds/api/videos?q=" + Uri.EscapeUriString(query) + "&start-index=" + startIndex + "&max-results=" + maxResult + "&safeSearch=none&v=2";
+            string url = "https://gdata.youtube.com/feeds/api/videos?q=" + Uri.EscapeDataString(query) + "&start-index=" + startIndex + "&max-results=" + maxResult + "&safeSearch=none&v=2";
 
             XmlTextReader reader = null;
 
@@ -115,7 +115,8 @@ namespace EltaDor.SmoothYoutubeDownloader.Utils
                     {
                         if (WebUtil.GetUrlParam(url, "itag") == fmt)
                         {
-                            result = url.Substring(0, url.Length - fmt.Length);
+                            // Cuts the "," and the itag that GetVideoUrls appended.
+                            result = url.Substring(0, url.Length - fmt.Length - 1);
                             break;
                         }
                     }
