@@ -78,13 +78,13 @@ case "${1:-}" in
     echo "${passed:-0} passed, ${failed:-0} failed"
     exit "$status" ;;
   start)
-    [ -f 002_EltaDor/src/Test/bin/Debug/net48/Test.exe ] && [ -f stubs/native/out/libole32.so ] || build
+    [ -f EltaDor/src/Test/bin/Debug/net48/Test.exe ] && [ -f stubs/native/out/libole32.so ] || build
     program_env
     start_display
     export HOME="$STATE/home"
     mkdir -p "$HOME"
     start_webservices "${WEBSERVICES_PORT:-8642}" "${WEBSERVICES_RATE:-262144}"
-    cd 002_EltaDor/src/Test/bin/Debug/net48
+    cd EltaDor/src/Test/bin/Debug/net48
     mono Test.exe ;;
   *)
     echo "usage: ./run.sh test|start|build" >&2; exit 2 ;;
