@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using EltaDor.SmoothUI;
 using System.Drawing;
 using System.Threading;
+using System.Windows.Forms;
 using EltaDor.SmoothYoutubeDownloader.Utils;
 using EltaDor.SmoothUI.Utility;
 
@@ -88,8 +89,6 @@ namespace EltaDor.SmoothYoutubeDownloader
                 }
             }, new object(), Timeout.Infinite, 1000);
         }
-
-        delegate void MethodInvoker();
 
         public void startTimer()
         {
@@ -178,7 +177,7 @@ namespace EltaDor.SmoothYoutubeDownloader
             g.DrawString(this.Text, this.Font, brushText, textRect);
         }
 
-        protected override void OnClick(System.Windows.Forms.MouseEventArgs e)
+        protected override void OnClick(MouseEventArgs e)
         {
             base.OnClick(e);
             // A clicked row is shown in dark green. Focus loss restores orange.

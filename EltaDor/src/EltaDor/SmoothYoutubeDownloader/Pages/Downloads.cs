@@ -98,7 +98,6 @@ namespace EltaDor.SmoothYoutubeDownloader.Pages
             AddDownload(videoInfo, false);
         }
 
-        private delegate void MethodInvoker();
         /// <summary>
         /// A video with the same ID and FMT already in the list is rejected with a message and
         /// nothing is added. The lock on downloaders also covers the Tag and list changes made by

@@ -81,7 +81,6 @@ namespace EltaDor.SmoothYoutubeDownloader.Pages
         /// </summary>
         private void beginSearch()
         {
-            MethodInvoker mi = null;
             try
             {
                 string query="";
@@ -89,9 +88,7 @@ namespace EltaDor.SmoothYoutubeDownloader.Pages
                 List<YTVideoInfo> list = YouTubeUtil.Search(query, startIndex, AppConfig.MaxResult);
                 if (list != null)
                 {
-                    if (mi == null)
-                    mi = new MethodInvoker(delegate() { updateResult(list); });
-                    this.Invoke(mi);
+                    this.Invoke(new MethodInvoker(delegate() { updateResult(list); }));
                 }
                 else
                 {
@@ -230,7 +227,5 @@ namespace EltaDor.SmoothYoutubeDownloader.Pages
             catch { }
             base.Dispose(disposing);
         }
-
-        private delegate void MethodInvoker();
     }
 }
