@@ -303,7 +303,7 @@ namespace EltaDor.Tests
                 YTVideoInfo video = Video("ocean waves", "18", "mp4");
                 Add(video);
                 WaitForSize(Partial(video), 200000);
-                string question = Ui.AnswerMessageBox(DialogResult.Cancel, () => Ui.Call(Ui.Form, "menuItem1_Click", null, EventArgs.Empty));
+                string question = Ui.AnswerMessageBox(DialogResult.Cancel, () => Ui.Call(Ui.Form, "menuItemExit_Click", null, EventArgs.Empty));
                 Assert.StartsWith("Exiting, are you sure?", question);
                 Assert.True(Ui.Form.Visible);
 

@@ -96,19 +96,19 @@ namespace EltaDor.Tests
         {
             Ui.Run(() =>
             {
-                var toggle = (MenuItem)Ui.Field(Ui.Form, "menuItem3");
+                var toggle = (MenuItem)Ui.Field(Ui.Form, "menuItemFullScreen");
                 bool start = AppConfig.FullScreenMode;
                 for (int i = 0; i < 2; i++)
                 {
                     bool before = AppConfig.FullScreenMode;
-                    Ui.Call(Ui.Form, "menuItem3_Click", toggle, EventArgs.Empty);
+                    Ui.Call(Ui.Form, "menuItemFullScreen_Click", toggle, EventArgs.Empty);
                     Ui.ReloadAppConfig();
                     Assert.Equal(!before, AppConfig.FullScreenMode);
                     Assert.Equal(before ? "Full Screen Mode" : "Normal Mode", toggle.Text);
                 }
                 Assert.Equal(start, AppConfig.FullScreenMode);
 
-                string about = Ui.AnswerMessageBox(DialogResult.OK, () => Ui.Call(Ui.Form, "menuItem4_Click", null, EventArgs.Empty));
+                string about = Ui.AnswerMessageBox(DialogResult.OK, () => Ui.Call(Ui.Form, "menuItemAbout_Click", null, EventArgs.Empty));
                 Assert.StartsWith("Smooth YouTube Downloader", about);
             });
         }

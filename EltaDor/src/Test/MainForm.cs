@@ -19,11 +19,11 @@ namespace Test
         /// Required designer variable.
         /// </summary>
         private System.ComponentModel.IContainer components;
-        private System.Windows.Forms.MainMenu mainMenu1;
-        private System.Windows.Forms.MenuItem menuItem1;
-        private System.Windows.Forms.MenuItem menuItem2;
-        private System.Windows.Forms.MenuItem menuItem3;
-        private System.Windows.Forms.MenuItem menuItem4;
+        private System.Windows.Forms.MainMenu mainMenu;
+        private System.Windows.Forms.MenuItem menuItemExit;
+        private System.Windows.Forms.MenuItem menuItemMenu;
+        private System.Windows.Forms.MenuItem menuItemFullScreen;
+        private System.Windows.Forms.MenuItem menuItemAbout;
 
         /// <summary>
         /// Clean up any resources being used.
@@ -39,41 +39,41 @@ namespace Test
 
         private void InitializeComponent()
         {
-            this.mainMenu1 = new System.Windows.Forms.MainMenu();
-            this.menuItem1 = new System.Windows.Forms.MenuItem();
-            this.menuItem2 = new System.Windows.Forms.MenuItem();
-            this.menuItem3 = new System.Windows.Forms.MenuItem();
-            this.menuItem4 = new System.Windows.Forms.MenuItem();
+            this.mainMenu = new System.Windows.Forms.MainMenu();
+            this.menuItemExit = new System.Windows.Forms.MenuItem();
+            this.menuItemMenu = new System.Windows.Forms.MenuItem();
+            this.menuItemFullScreen = new System.Windows.Forms.MenuItem();
+            this.menuItemAbout = new System.Windows.Forms.MenuItem();
             this.SuspendLayout();
             // 
-            // mainMenu1
+            // mainMenu
             // 
-            this.mainMenu1.MenuItems.Add(this.menuItem1);
-            this.mainMenu1.MenuItems.Add(this.menuItem2);
+            this.mainMenu.MenuItems.Add(this.menuItemExit);
+            this.mainMenu.MenuItems.Add(this.menuItemMenu);
             // 
-            // menuItem1
+            // menuItemExit
             // 
-            this.menuItem1.Text = "Exit";
-            this.menuItem1.Click += new System.EventHandler(this.menuItem1_Click);
+            this.menuItemExit.Text = "Exit";
+            this.menuItemExit.Click += new System.EventHandler(this.menuItemExit_Click);
             // 
-            // menuItem2
+            // menuItemMenu
             // 
-            this.menuItem2.MenuItems.Add(this.menuItem3);
-            this.menuItem2.MenuItems.Add(this.menuItem4);
-            this.menuItem2.Text = "Menu";
+            this.menuItemMenu.MenuItems.Add(this.menuItemFullScreen);
+            this.menuItemMenu.MenuItems.Add(this.menuItemAbout);
+            this.menuItemMenu.Text = "Menu";
             // 
-            // menuItem3
+            // menuItemFullScreen
             // 
             if (AppConfig.FullScreenMode)
-                this.menuItem3.Text = "Normal Mode";
+                this.menuItemFullScreen.Text = "Normal Mode";
             else
-                this.menuItem3.Text = "Full Screen Mode";
-            this.menuItem3.Click += new System.EventHandler(this.menuItem3_Click);
+                this.menuItemFullScreen.Text = "Full Screen Mode";
+            this.menuItemFullScreen.Click += new System.EventHandler(this.menuItemFullScreen_Click);
             // 
-            // menuItem4
+            // menuItemAbout
             // 
-            this.menuItem4.Text = "About";
-            this.menuItem4.Click += new System.EventHandler(this.menuItem4_Click);
+            this.menuItemAbout.Text = "About";
+            this.menuItemAbout.Click += new System.EventHandler(this.menuItemAbout_Click);
             // 
             // MainForm
             // 
@@ -82,7 +82,7 @@ namespace Test
             this.AutoScroll = true;
             this.ClientSize = new System.Drawing.Size(240, 294);
             this.Location = new System.Drawing.Point(0, 0);
-            this.Menu = this.mainMenu1;
+            this.Menu = this.mainMenu;
             this.Name = "MainForm";
             this.Text = "YouTube Downloader";
 
@@ -117,14 +117,14 @@ namespace Test
             // Abort everything!!!
             Downloads.Instance.AbortAll();
             // Memory Cleanup
-            EltaDor.SmoothUI.Utility.SharedResources.Instance.Dispose();
+            SharedResources.Instance.Dispose();
             // Save has to run before AbortAll. Save pauses the running downloads, waits for them
             // and writes them out. AbortAll then cancels only downloaders that are not paused, so
             // the saved ones are left for the next start.
             base.OnClosing(e);
         }
 
-        private void menuItem1_Click(object sender, EventArgs e)
+        private void menuItemExit_Click(object sender, EventArgs e)
         {
             if (Downloads.Instance.IsRunning)
             {
@@ -152,7 +152,7 @@ namespace Test
             }
         }
 
-        private void menuItem3_Click(object sender, EventArgs e)
+        private void menuItemFullScreen_Click(object sender, EventArgs e)
         {
             MenuItem menuItem = (MenuItem)sender;
             // The menu text doubles as the current mode, so these strings must match the ones set
@@ -171,7 +171,7 @@ namespace Test
             updateWindowState();
         }
 
-        private void menuItem4_Click(object sender, EventArgs e)
+        private void menuItemAbout_Click(object sender, EventArgs e)
         {
             MessageBoxSmooth.Show("Smooth YouTube Downloader v1.5\nAuthor: author@mail.example");
 

@@ -60,7 +60,7 @@ namespace EltaDor.SmoothYoutubeDownloader {
             // Collapsed height: 70 on QVGA, 100 otherwise. OnFocusChanged grows it by 30 when the
             // item is selected.
             Height = SmoothDrawing.IsQVGA ? 70 : 100;
-            if (EltaDor.SmoothUI.Utility.SmoothDrawing.IsQVGA) {
+            if (SmoothDrawing.IsQVGA) {
                 this.Font = new Font(FontFamily.GenericSansSerif, 8, FontStyle.Regular);
                 smallFont = new Font(FontFamily.GenericSansSerif, 7, FontStyle.Regular);
             } else {
@@ -182,36 +182,36 @@ namespace EltaDor.SmoothYoutubeDownloader {
 
             if (SharedResources.Instance[key, Width, Height] == null) {
                 IImage icancel, iresume, ipause, iminus;
-                if (EltaDor.SmoothUI.Utility.SmoothDrawing.IsQVGA) {
-                    icancel = EltaDor.SmoothUI.Utility.IImaging.GetIImageFromResources(
+                if (SmoothDrawing.IsQVGA) {
+                    icancel = IImaging.GetIImageFromResources(
                         Assembly.GetExecutingAssembly(),
                         "EltaDor.SmoothYoutubeDownloader.Resources.Cancel_QVGA.png");
-                    iresume = EltaDor.SmoothUI.Utility.IImaging.GetIImageFromResources(
+                    iresume = IImaging.GetIImageFromResources(
                         Assembly.GetExecutingAssembly(),
                         "EltaDor.SmoothYoutubeDownloader.Resources.Resume_QVGA.png");
-                    ipause = EltaDor.SmoothUI.Utility.IImaging.GetIImageFromResources(
+                    ipause = IImaging.GetIImageFromResources(
                         Assembly.GetExecutingAssembly(),
                         "EltaDor.SmoothYoutubeDownloader.Resources.Pause_QVGA.png");
-                    iminus = EltaDor.SmoothUI.Utility.IImaging.GetIImageFromResources(
+                    iminus = IImaging.GetIImageFromResources(
                         Assembly.GetExecutingAssembly(),
                         "EltaDor.SmoothYoutubeDownloader.Resources.Minus_VGA.png");
                 } else {
-                    icancel = EltaDor.SmoothUI.Utility.IImaging.GetIImageFromResources(
+                    icancel = IImaging.GetIImageFromResources(
                         Assembly.GetExecutingAssembly(),
                         "EltaDor.SmoothYoutubeDownloader.Resources.Cancel_VGA.png");
-                    iresume = EltaDor.SmoothUI.Utility.IImaging.GetIImageFromResources(
+                    iresume = IImaging.GetIImageFromResources(
                         Assembly.GetExecutingAssembly(),
                         "EltaDor.SmoothYoutubeDownloader.Resources.Resume_VGA.png");
-                    ipause = EltaDor.SmoothUI.Utility.IImaging.GetIImageFromResources(
+                    ipause = IImaging.GetIImageFromResources(
                         Assembly.GetExecutingAssembly(),
                         "EltaDor.SmoothYoutubeDownloader.Resources.Pause_VGA.png");
-                    iminus = EltaDor.SmoothUI.Utility.IImaging.GetIImageFromResources(
+                    iminus = IImaging.GetIImageFromResources(
                         Assembly.GetExecutingAssembly(),
                         "EltaDor.SmoothYoutubeDownloader.Resources.Minus_VGA.png");
                 }
                 Bitmap b = new Bitmap(Width, Height);
                 using (Graphics g = Graphics.FromImage(b)) {
-                    ImageInfo ii = new ImageInfo();
+                    ImageInfo ii;
                     // All icon positions use the cancel icon's size, so the icons are assumed to
                     // share one size.
                     icancel.GetImageInfo(out ii);
@@ -224,13 +224,13 @@ namespace EltaDor.SmoothYoutubeDownloader {
                     // A finished item shows only the minus icon, in the cancel slot.
                     if (!isDone) {
                         if (isPaused)
-                            EltaDor.SmoothUI.Utility.IImaging.DrawIImage(g, iresume, Width - 2 * ii.Width - 10, Height - ii.Height - 5);
+                            IImaging.DrawIImage(g, iresume, Width - 2 * ii.Width - 10, Height - ii.Height - 5);
                         else
-                            EltaDor.SmoothUI.Utility.IImaging.DrawIImage(g, ipause, Width - 2 * ii.Width - 10, Height - ii.Height - 5);
+                            IImaging.DrawIImage(g, ipause, Width - 2 * ii.Width - 10, Height - ii.Height - 5);
 
-                        EltaDor.SmoothUI.Utility.IImaging.DrawIImage(g, icancel, Width - 5 - ii.Width, Height - ii.Height - 5);
+                        IImaging.DrawIImage(g, icancel, Width - 5 - ii.Width, Height - ii.Height - 5);
                     } else
-                        EltaDor.SmoothUI.Utility.IImaging.DrawIImage(g, iminus, Width - 5 - ii.Width, Height - ii.Height - 5);
+                        IImaging.DrawIImage(g, iminus, Width - 5 - ii.Width, Height - ii.Height - 5);
 
                     // The icons are released as soon as they are drawn because only the finished
                     // bitmap is kept.

@@ -157,10 +157,9 @@ namespace EltaDor.SmoothYoutubeDownloader {
         public object Tag;
 
         private void download() {
-            TimerCallback syncDelegate = new TimerCallback(this.processTimerEvent);
             // The timer is created stopped and started only once the size is known, so no progress
             // is reported before DownloadStarted.
-            Timer timer = new Timer(syncDelegate, null, Timeout.Infinite, 1000);
+            Timer timer = new Timer(processTimerEvent, null, Timeout.Infinite, 1000);
             
             Stream stream = null;
             FileStream fileStream = null;
@@ -168,25 +167,24 @@ namespace EltaDor.SmoothYoutubeDownloader {
             HttpWebRequest req = null;
             try {
                 isRunning = true;
-                string video_url = YouTubeUtil.ResolveVideoURL(videoInfo.ID, videoInfo.FMT);
+                string videoUrl = YouTubeUtil.ResolveVideoURL(videoInfo.ID, videoInfo.FMT);
 
-                if (String.IsNullOrEmpty(video_url)) Error("Can't download video!");
+                if (String.IsNullOrEmpty(videoUrl)) Error("Can't download video!");
 
 
                 //remove unfriendly characters from Title, because we'll use it as the filename.
-                for (int i = 0; i < 9; ++i) {
-                    // The bound 9 matches the number of entries in InvalidChars.
+                for (int i = 0; i < InvalidChars.Length; ++i) {
                     videoInfo.Title = videoInfo.Title.Replace(InvalidChars[i], "");
                 }
 
-                if (!System.IO.Directory.Exists(AppConfig.DownloadPath)) {
+                if (!Directory.Exists(AppConfig.DownloadPath)) {
                     Error("Specified download directory doesn't exist!");
                 }
 
-                if (string.IsNullOrEmpty(videoInfo.DownloadPath) || !System.IO.File.Exists(videoInfo.DownloadPath)) {
+                if (string.IsNullOrEmpty(videoInfo.DownloadPath) || !File.Exists(videoInfo.DownloadPath)) {
                     string directory = AppConfig.DownloadPath + "Incomplete\\";
-                    if (!System.IO.Directory.Exists(directory))
-                        System.IO.Directory.CreateDirectory(directory);
+                    if (!Directory.Exists(directory))
+                        Directory.CreateDirectory(directory);
 
                     // ID and format are part of the name, so two formats of one title get
                     // different partial files.
@@ -208,7 +206,7 @@ namespace EltaDor.SmoothYoutubeDownloader {
                         existLen = new FileInfo(path).Length;
                     } catch { }
 
-                req = (HttpWebRequest)HttpWebRequest.Create(video_url);
+                req = (HttpWebRequest)HttpWebRequest.Create(videoUrl);
                 req.Timeout = 20000;
                 req.AddRange(existLen);
 
@@ -238,7 +236,7 @@ namespace EltaDor.SmoothYoutubeDownloader {
                 int read = 0;
                 // With a range request, ContentLength is only the remaining part. For example, 3
                 // MB already on disk plus 7 MB remaining gives 10 MB in total.
-                m_FileSize = (long)resp.ContentLength + existLen;
+                m_FileSize = resp.ContentLength + existLen;
                 m_Read = m_LastRead = existLen;
                 if (DownloadStarted != null)
                     DownloadStarted(this, EventArgs.Empty);

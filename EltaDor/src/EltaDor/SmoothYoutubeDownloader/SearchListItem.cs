@@ -153,7 +153,7 @@ namespace EltaDor.SmoothYoutubeDownloader
             SizeF size = g.MeasureString(this.Text, this.Font);
             // Estimates the wrapped text height as line height times (text width / row width,
             // truncated, + 1). For example, text 250 px wide in a 100 px row gives 3 lines.
-            int height = (int)(size.Height * ((int)(((double)size.Width / (double)this.Width) + 1)));
+            int height = (int)(size.Height * ((int)(((double)size.Width / this.Width) + 1)));
             textRect.X += 5;
             textRect.Y += (this.Height - height) / 2;
 

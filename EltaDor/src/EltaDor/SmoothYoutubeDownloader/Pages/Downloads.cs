@@ -312,7 +312,7 @@ namespace EltaDor.SmoothYoutubeDownloader.Pages
 
             // this is an excellent article: http://www.developer.com/xml/article.php/3383971
             XmlSerializer xmlFormatter = new XmlSerializer(typeof(YTVideoInfo));
-            using (XmlTextWriter writer = new XmlTextWriter((path), Encoding.UTF8))
+            using (XmlTextWriter writer = new XmlTextWriter(path, Encoding.UTF8))
             {
                 writer.Formatting = Formatting.Indented;
                 writer.WriteStartElement("Downloads");
@@ -381,7 +381,7 @@ namespace EltaDor.SmoothYoutubeDownloader.Pages
             bool colored = (listDownloads.Items.Count & 1) == 1;
             foreach (SmoothListItem item in listDownloads.Items)
             {
-                if (colored == true)
+                if (colored)
                 {
                     item.BackColor = Color.FromArgb(230, 230, 230);
                 }

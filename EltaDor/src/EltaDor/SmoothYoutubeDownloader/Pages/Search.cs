@@ -186,12 +186,12 @@ namespace EltaDor.SmoothYoutubeDownloader.Pages
             {
                 // The format lookup reuses tSearch, so Dispose aborts it as well. This replaces
                 // any earlier search-thread reference.
-                tSearch = new Thread(delegate() { showFromats(vidInfo); });
+                tSearch = new Thread(delegate() { showFormats(vidInfo); });
                 tSearch.Start();
             }
         }
 
-        private void showFromats(YTVideoInfo videoInfo)
+        private void showFormats(YTVideoInfo videoInfo)
         {
             // The URLs are fetched on this worker thread. FormatsPage is filled and shown on the
             // UI thread.

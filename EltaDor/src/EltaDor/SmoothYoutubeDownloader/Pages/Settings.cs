@@ -174,12 +174,11 @@ namespace EltaDor.SmoothYoutubeDownloader.Pages
         }
 
         /// <summary>
-        /// (char)8 is backspace. Setting Handled to true swallows every other key.
+        /// Digits and backspace pass. Setting Handled to true swallows every other key.
         /// </summary>
         private void numericOnly(object sender, KeyPressEventArgs e)
         {
-            // ok
-            if (Char.IsDigit(e.KeyChar) || e.KeyChar == (char)8)
+            if (Char.IsDigit(e.KeyChar) || e.KeyChar == (char)Keys.Back)
             {
                 e.Handled = false;
                 return;

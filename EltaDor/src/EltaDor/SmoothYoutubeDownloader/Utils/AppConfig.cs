@@ -93,7 +93,7 @@ namespace EltaDor.SmoothYoutubeDownloader.Utils
                 // Null or empty is stored as the root "\".
                 if (string.IsNullOrEmpty(downloadPath))
                 {
-                    downloadPath = @"\";
+                    downloadPath = DownloadPathDefault;
                 }
 
                 setValue(DownloadPathKeyName, downloadPath);

@@ -81,18 +81,16 @@ namespace EltaDor.SmoothYoutubeDownloader.Utils
                 req.Timeout = 20000; // 20 seconds
 
                 // execute the request
-                res = null;
                 res = req.GetResponse();
 
                 // we will read data via the response stream; the bitmap is a copy, since an image
                 // read from a stream needs that stream for as long as it lives
                 stream = res.GetResponseStream();
-                using (Bitmap image = new System.Drawing.Bitmap(stream))
-                    bitmap = new System.Drawing.Bitmap(image);
+                using (Bitmap image = new Bitmap(stream))
+                    bitmap = new Bitmap(image);
             }
-            catch (System.Exception rex)
+            catch
             {
-                string msg = rex.Message;
             }
             finally
             {
@@ -119,10 +117,8 @@ namespace EltaDor.SmoothYoutubeDownloader.Utils
         /// </summary>
         public static long GetJSTime()
         {
-            long retVal = 0;
             System.DateTime st = new System.DateTime(1970, 1, 1);
-            retVal = (long)((System.DateTime.Now - st).TotalMilliseconds + 0.5);
-            return retVal;
+            return (long)((System.DateTime.Now - st).TotalMilliseconds + 0.5);
         }
 
         public static string GetUrlParam(string url, string paramName)

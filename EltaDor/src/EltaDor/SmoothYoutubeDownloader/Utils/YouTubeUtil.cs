@@ -42,19 +42,19 @@ namespace EltaDor.SmoothYoutubeDownloader.Utils
                 {
                     // Each entry is reparsed into its own document so GetElementsByTagName
                     // searches only that entry.
-                    XmlDocument xd = new XmlDocument();
-                    xd.LoadXml(entryList[i].OuterXml);
+                    XmlDocument entry = new XmlDocument();
+                    entry.LoadXml(entryList[i].OuterXml);
                     YTVideoInfo vi = new YTVideoInfo();
 
-                    string _id = xd.GetElementsByTagName("id")[0].InnerText;
+                    string entryId = entry.GetElementsByTagName("id")[0].InnerText;
                     // The ID is the text after the last ':' of the entry id. For example,
                     // "a:b:XYZ" gives "XYZ".
-                    int index = _id.LastIndexOf(':');
-                    vi.ID = _id.Substring(index + 1, _id.Length - index - 1);
-                    vi.Title = xd.GetElementsByTagName("title")[0].InnerText;
-                    vi.Description = xd.GetElementsByTagName("media:description")[0].InnerText;
+                    int index = entryId.LastIndexOf(':');
+                    vi.ID = entryId.Substring(index + 1, entryId.Length - index - 1);
+                    vi.Title = entry.GetElementsByTagName("title")[0].InnerText;
+                    vi.Description = entry.GetElementsByTagName("media:description")[0].InnerText;
 
-                    var images = xd.GetElementsByTagName("media:thumbnail");
+                    var images = entry.GetElementsByTagName("media:thumbnail");
 
                     // Takes thumbnails 2 to 4. An entry with fewer than five thumbnails throws,
                     // and the whole search returns null.
@@ -63,9 +63,9 @@ namespace EltaDor.SmoothYoutubeDownloader.Utils
                         vi.ImageUrls.Add(images[j].Attributes["url"].Value);
                     }
 
-                    vi.SetDuration(xd.GetElementsByTagName("yt:duration")[0].Attributes["seconds"].Value);
+                    vi.SetDuration(entry.GetElementsByTagName("yt:duration")[0].Attributes["seconds"].Value);
 
-                    foreach (XmlNode node in xd.GetElementsByTagName("media:content"))
+                    foreach (XmlNode node in entry.GetElementsByTagName("media:content"))
                     {
                         // 6 is for RTSP
                         if (node.Attributes["yt:format"].Value == "6")
@@ -134,16 +134,16 @@ namespace EltaDor.SmoothYoutubeDownloader.Utils
         {
             string result = "";
 
-            HttpWebRequest gSearchReq = null;
+            HttpWebRequest request = null;
             
             try
             {
                 string text = "";
 
                 string url = "http://www.youtube-mp3.org/api/pushItem/?item=http%3A//www.youtube.com/watch%3Fv%3D" + videoId + "&xy=true&r=" + WebUtil.GetJSTime().ToString();
-                gSearchReq = (HttpWebRequest)WebRequest.Create(url);
+                request = (HttpWebRequest)WebRequest.Create(url);
 
-                using (HttpWebResponse webResponse = (HttpWebResponse)gSearchReq.GetResponse())
+                using (HttpWebResponse webResponse = (HttpWebResponse)request.GetResponse())
                 {
                     using (StreamReader reader = new StreamReader(webResponse.GetResponseStream()))
                     {
@@ -151,9 +151,9 @@ namespace EltaDor.SmoothYoutubeDownloader.Utils
                     }
                 }
 
-                gSearchReq = (HttpWebRequest)WebRequest.Create("http://www.youtube-mp3.org/api/itemInfo/?video_id=" + videoId + "&adloc=&r=" + WebUtil.GetJSTime().ToString());
+                request = (HttpWebRequest)WebRequest.Create("http://www.youtube-mp3.org/api/itemInfo/?video_id=" + videoId + "&adloc=&r=" + WebUtil.GetJSTime().ToString());
 
-                using (HttpWebResponse webResponse = (HttpWebResponse)gSearchReq.GetResponse())
+                using (HttpWebResponse webResponse = (HttpWebResponse)request.GetResponse())
                 {
                     using (StreamReader reader = new StreamReader(webResponse.GetResponseStream()))
                     {
@@ -171,9 +171,9 @@ namespace EltaDor.SmoothYoutubeDownloader.Utils
             }
             finally
             {
-                if (gSearchReq != null)
+                if (request != null)
                 {
-                    gSearchReq.Abort();
+                    request.Abort();
                 }
             }
 
@@ -221,14 +221,12 @@ namespace EltaDor.SmoothYoutubeDownloader.Utils
                     {
                         urls = new List<string>();
 
-                        string[] array = streamMap.Split(',');
-
-                        foreach (string t in array)
+                        foreach (string stream in streamMap.Split(','))
                         {
                             // Only map entries that begin with "url=" are kept.
-                            if (t.StartsWith("url="))
+                            if (stream.StartsWith("url="))
                             {
-                                string val = Uri.UnescapeDataString(t.Substring(4, t.Length - 4));
+                                string val = Uri.UnescapeDataString(stream.Substring(4, stream.Length - 4));
                                 val = val.Substring(0, val.LastIndexOf("&itag"));
                                 val = val + "," + TextUtil.JustAfter(val, "&itag=", "&");
                                 urls.Add(val);
