@@ -11,14 +11,12 @@ namespace EltaDor.SmoothUI
     {
         #region Variables
         #region Attributes
-        #region Attributes
         /// <summary>
         /// Stored in list content coordinates: Y counts from the top of the first item and ignores
         /// scrolling. New items start at 100 by 100 until the list assigns real bounds.
         /// </summary>
         Rectangle bounds = new Rectangle(0, 0, 100, 100);
 		bool visible = true;
-        #endregion
         #endregion
         #endregion
         

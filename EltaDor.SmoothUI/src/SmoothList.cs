@@ -93,7 +93,7 @@ namespace EltaDor.SmoothUI
 
             items = new List<SmoothItem>();
             animationTimer.Enabled = false;
-            animationTimer.Interval = 5;
+            animationTimer.Interval = TimerInterval;
             animationTimer.Tick += new EventHandler(AnimationTick);
 
             waitTimer.Enabled = false;
@@ -235,20 +235,20 @@ namespace EltaDor.SmoothUI
             {
                 //gray it:
                 waitPic = new Bitmap(Width, Height);//the backBuffer image
-                using (Graphics h = Graphics.FromImage(waitPic))//h for (h)ardcore graphics
+                using (Graphics gWait = Graphics.FromImage(waitPic))
                 {
                     using (Bitmap layer = new Bitmap(Width, Height))
                     {
-                        using (Graphics j = Graphics.FromImage(layer))
+                        using (Graphics gLayer = Graphics.FromImage(layer))
                         {
-                            PaintEventArgs p = new PaintEventArgs(j, ClientRectangle);
+                            PaintEventArgs p = new PaintEventArgs(gLayer, ClientRectangle);
                             // Renders the current content before isWaiting is set. Afterwards
                             // OnPaint would draw the wait screen instead.
                             OnPaint(p);
-                            h.Clear(Color.White);//clears the hidden backbuffer with white since the control is desiabled it'll paint the gray color over white
+                            gWait.Clear(Color.White);//clears the hidden backbuffer with white since the control is desiabled it'll paint the gray color over white
                             // Content blended over white at constant alpha 150 gives the
                             // greyed-out look.
-                            AlphaBlending.AlphaBlend(h, 0, 0, Width, Height, j, 0, 0, Width, Height, 150);
+                            AlphaBlending.AlphaBlend(gWait, 0, 0, Width, Height, gLayer, 0, 0, Width, Height, 150);
 
                         }
                     }
@@ -324,7 +324,7 @@ namespace EltaDor.SmoothUI
                 scrollBarVisible = true;
                 // Thumb length is proportional to the part shown. For example, Height 300 and
                 // itemsHeight 900 give 100 px, drawn 3 px wide near the right edge.
-                scrollBarRectangle = new Rectangle(Width - 4, 0, 3, (int)((float)Height / (float)itemsHeight * (float)Height));
+                scrollBarRectangle = new Rectangle(Width - 4, 0, 3, (int)((float)Height / itemsHeight * Height));
             }
             else
             {
@@ -379,18 +379,18 @@ namespace EltaDor.SmoothUI
         /// <summary>
         /// Scrolls up or down keeping the boundaries.
         /// </summary>
-        /// <param name="X">Thedistance to move in pixels.</param>
-        public void OnKeyDownScroll(int X)
+        /// <param name="distance">The distance to move in pixels.</param>
+        public void OnKeyDownScroll(int distance)
         {
             // While a flick runs, key presses add to its speed. Otherwise they start a new one,
             // clamped to MaxVelocity.
             if (!animationTimer.Enabled)
             {
-                velocity = X;
+                velocity = distance;
                 startAnimation();
             }
             else
-                velocity += X;
+                velocity += distance;
         }
         #region External types
         private List<SmoothItem> items;
@@ -462,16 +462,15 @@ namespace EltaDor.SmoothUI
                         renderItem(g, i);
                         painted = true;
                     }
-                    else if (!shouldPaint)
-                      if (painted)
-                      break;
+                    else if (painted)
+                        break;
                 }
             }
             if (scrollBarVisible)
             {
                 // Position follows the scroll. For example, topOffset -300, itemsHeight 900 and
                 // Height 300 give Y 100.
-                scrollBarRectangle.Y = (int)((float)-topOffset / (float)itemsHeight * (float)Height);
+                scrollBarRectangle.Y = (int)((float)-topOffset / itemsHeight * Height);
                 g.FillRectangle(grayBrush, scrollBarRectangle);
             }
             AlphaBlending.BitBlt(e.Graphics, bmp);
@@ -569,7 +568,7 @@ namespace EltaDor.SmoothUI
             {
                 // Out of range, the move is limited to 30 px per tick before ScrollToDefault pulls
                 // the list back.
-                TopOffset += Math.Abs(velocity) > 30 ? 30 * Math.Sign(velocity) : velocity;
+                TopOffset += Math.Abs(velocity) > MaxSnap ? MaxSnap * Math.Sign(velocity) : velocity;
                 ScrollToDefault(limit);
             }
             else
@@ -586,7 +585,7 @@ namespace EltaDor.SmoothUI
 		{
             // A running animation keeps its velocity, so the clamp and the limitSpeed reset apply
             // only at start.
-            if(animationTimer.Enabled !=false)
+            if (animationTimer.Enabled)
                 return;
             limitSpeed = 0;
             // Clamps to ±120. For example, 200 gives 120 and -150 gives -120.
@@ -625,8 +624,7 @@ namespace EltaDor.SmoothUI
 			}
 			else
 			{
-                var totalOffset = limit; 
-				switch (totalOffset)
+				switch (limit)
 				{
 					case (Limit.Bottom):
 						yStep = TopOffset + limitSpeed;
@@ -686,7 +684,7 @@ namespace EltaDor.SmoothUI
 				return;//clicking on white-space
             isDown = true;
             lastY = e.Y;
-            if (animationTimer.Enabled == true)
+            if (animationTimer.Enabled)
             {//stops animation
                 // A touch during a flick only stops it; it does not select. Treated as a drag, its
                 // release neither changes the focus nor clicks the selected item.
@@ -759,11 +757,11 @@ namespace EltaDor.SmoothUI
 
             // Moving more than 5 px per event at release, or being out of range, starts the flick
             // or snap-back.
-            if (velocity > 5 || velocity < -5|| isOutOfLimit)
+            if (velocity > MinimumPixels || velocity < -MinimumPixels || isOutOfLimit)
             {
                 startAnimation();
             }
-            if (selectedItem != null && thresholdExceeded == false)
+            if (selectedItem != null && !thresholdExceeded)
             {
                 if (lastSelectedItem != selectedItem)
                 {

@@ -282,9 +282,9 @@ namespace EltaDor.SmoothUI
             SizeF textSize = g.MeasureString(text, Font);
             // Estimates wrapped lines to center the text. For example, text 250 px wide in a 100
             // px item gives 3 lines; at 12 px per line that is 36 px, so Height 70 adds 17 to Y.
-            int it = (int)((double)textSize.Width / (double)textRect.Width) + 1;
-            int s = (int)(textSize.Height * it);
-            textRect.Y += ((Height - s) / 2);
+            int lines = (int)((double)textSize.Width / textRect.Width) + 1;
+            int textHeight = (int)(textSize.Height * lines);
+            textRect.Y += ((Height - textHeight) / 2);
 
             // Left adds 5 px padding and Center uses the single-line width; any other value leaves
             // X at 0.
@@ -372,7 +372,7 @@ namespace EltaDor.SmoothUI
                 base.Dispose(disposing);
         }
         #endregion
-        #region Fonts
+        #region Focus
         /// <summary>
         /// Notifies the item that it is selected/deselected. Do not use.
         /// </summary>

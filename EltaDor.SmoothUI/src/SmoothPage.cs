@@ -64,10 +64,10 @@ namespace EltaDor.SmoothUI
             g = Graphics.FromImage(bmp);
             g.Clear(BackColor);
             IntPtr hdc = g.GetHdc();
-            using (Graphics graphics2 = Graphics.FromHdc(hdc))
+            using (Graphics hdcGraphics = Graphics.FromHdc(hdc))
             {
-                OnPaint(new PaintEventArgs(graphics2, Bounds));
-                PaintControl(graphics2, hdc, this, Bounds.X, Bounds.Y);
+                OnPaint(new PaintEventArgs(hdcGraphics, Bounds));
+                PaintControl(hdcGraphics, hdc, this, Bounds.X, Bounds.Y);
             }
             g.ReleaseHdc(hdc);
         }
@@ -84,25 +84,25 @@ namespace EltaDor.SmoothUI
                 return;
             }
             Control.ControlCollection controls = control.Controls;
-            for (int i = 0; i < (controls).Count; i++)
+            for (int i = 0; i < controls.Count; i++)
             {
-                Control loopctrl = controls[i];
-                if (loopctrl.Visible)
+                Control child = controls[i];
+                if (child.Visible)
                 {
                     try
                     {
-                        Rectangle r = new Rectangle(loopctrl.Bounds.X + dx, loopctrl.Bounds.Y + dy, loopctrl.Width, loopctrl.Height);
+                        Rectangle r = new Rectangle(child.Bounds.X + dx, child.Bounds.Y + dy, child.Width, child.Height);
 
                         SetViewportOrgEx(gxHdc, r.X, r.Y, out oldPoint);
-                        PaintEventArgs pea = new PaintEventArgs(gx, loopctrl.ClientRectangle);
+                        PaintEventArgs pea = new PaintEventArgs(gx, child.ClientRectangle);
 
-                        ((ITransition)loopctrl).PaintForTransition(pea);
+                        ((ITransition)child).PaintForTransition(pea);
 
-                        dx += loopctrl.Bounds.X;
-                        dy += loopctrl.Bounds.Y;
-                        PaintControl(gx, gxHdc, loopctrl, dx, dy);
-                        dx -= loopctrl.Bounds.X;
-                        dy -= loopctrl.Bounds.Y;
+                        dx += child.Bounds.X;
+                        dy += child.Bounds.Y;
+                        PaintControl(gx, gxHdc, child, dx, dy);
+                        dx -= child.Bounds.X;
+                        dy -= child.Bounds.Y;
                     }
                     catch { }
                 }
@@ -111,7 +111,7 @@ namespace EltaDor.SmoothUI
 
         private void ShowControls(bool State)
         {
-            for (int i = 0; i < (Controls).Count; i++)
+            for (int i = 0; i < Controls.Count; i++)
             {
                 Controls[i].Visible = State;
             }
@@ -132,7 +132,7 @@ namespace EltaDor.SmoothUI
             targetPage = TargetPage;
             // Silently ignored while either page is animating, when the pages are the same page,
             // or when this page is hidden.
-            if (this == null || targetPage == null || inTransition || targetPage.inTransition || this == targetPage || !Visible) return;
+            if (targetPage == null || inTransition || targetPage.inTransition || this == targetPage || !Visible) return;
             targetPage.inTransition = inTransition = true;
             if (Parent != null)
             {

@@ -212,16 +212,16 @@ namespace EltaDor.SmoothUI
                 targetHeight = 29;
             // Grows the inner TextBox font one point at a time, starting at 3, until the box
             // reaches 19 px on QVGA or 29 px otherwise.
-            int initFont = 3;
+            int fontSize = 3;
             while (textBox.Height < targetHeight)
             {
-                textBox.Font = new Font(FontFamily.GenericSansSerif, initFont, FontStyle.Regular);
-                initFont++;
+                textBox.Font = new Font(FontFamily.GenericSansSerif, fontSize, FontStyle.Regular);
+                fontSize++;
             }
             // The control is kept at least 30 px taller than the inner box. For example, a 19 px
             // box gives a minimum height of 49.
-            int tmpHeight = textBox.Height + 30;
-            Height = Height < tmpHeight ? tmpHeight : Height;
+            int minHeight = textBox.Height + 30;
+            Height = Height < minHeight ? minHeight : Height;
             // A changed Height raised OnResize again, and that call has laid out the new size.
             if (Size != size)
                 return;
@@ -252,9 +252,9 @@ namespace EltaDor.SmoothUI
                 SizeF lblSize = g.MeasureString(label, Font);
                 // Estimates how many lines the wrapped label takes and multiplies by the line
                 // height. For example, a label measuring 300x14 in a 240 px control gives 2 lines,
-                // so xp is 28.
-                int xp = (int)(lblSize.Height * ((int)(lblSize.Width / Width) + 1));
-                textBox.Location = new Point(15, textRect.Y + xp + 10);
+                // so labelHeight is 28.
+                int labelHeight = (int)(lblSize.Height * ((int)(lblSize.Width / Width) + 1));
+                textBox.Location = new Point(15, textRect.Y + labelHeight + 10);
                 Height = textBox.Location.Y + textBox.Height + 20;
             }
             // The textBoxRect setter draws the frame over background and backFocused, so those
@@ -267,9 +267,9 @@ namespace EltaDor.SmoothUI
             if (textBitmap != null)
                 textBitmap.Dispose();
             textBitmap = new Bitmap(textBoxRect.Width, textBoxRect.Height);
-            using (Graphics tmpG = Graphics.FromImage(textBitmap))
+            using (Graphics graphicsText = Graphics.FromImage(textBitmap))
             {
-                tmpG.Clear(Color.White);
+                graphicsText.Clear(Color.White);
             }
         }
 
@@ -325,11 +325,11 @@ namespace EltaDor.SmoothUI
                 catch { }
 
                 backFocusedTextBox = new Bitmap(Width, Height);
-                using (Graphics graphicsOne = Graphics.FromImage(backFocusedTextBox))
+                using (Graphics graphicsFocused = Graphics.FromImage(backFocusedTextBox))
                 using (Pen frame = new Pen(Color.Gray))
                 {
-                    AlphaBlending.BitBlt(graphicsOne, backFocused);
-                    SmoothDrawing.FillRoundedRectangle(graphicsOne, frame, Color.White, rect, new Size(5, 5));
+                    AlphaBlending.BitBlt(graphicsFocused, backFocused);
+                    SmoothDrawing.FillRoundedRectangle(graphicsFocused, frame, Color.White, rect, new Size(5, 5));
                 }
             }
         }
@@ -447,9 +447,9 @@ namespace EltaDor.SmoothUI
                     // The stale snapshot is cleared so a transition does not show the old text.
                     if (textBitmap != null)
                     {
-                        using (Graphics graphicsOne = Graphics.FromImage(textBitmap))
+                        using (Graphics graphicsText = Graphics.FromImage(textBitmap))
                         {
-                            graphicsOne.Clear(Color.White);
+                            graphicsText.Clear(Color.White);
                         }
                     }
                     textBox.Text = value;
@@ -543,11 +543,11 @@ namespace EltaDor.SmoothUI
                 catch { }
 
                 backFocusedTextBox = new Bitmap(Width, Height);
-                using (Graphics graphicsOne = Graphics.FromImage(backFocusedTextBox))
+                using (Graphics graphicsFocused = Graphics.FromImage(backFocusedTextBox))
                 using (Pen frame = new Pen(Color.Gray))
                 {
-                    AlphaBlending.BitBlt(graphicsOne, backFocused);
-                    SmoothDrawing.FillRoundedRectangle(graphicsOne, frame, Color.White, rect, new Size(5, 5));
+                    AlphaBlending.BitBlt(graphicsFocused, backFocused);
+                    SmoothDrawing.FillRoundedRectangle(graphicsFocused, frame, Color.White, rect, new Size(5, 5));
                 }
             }
         }
@@ -601,9 +601,9 @@ namespace EltaDor.SmoothUI
             IconRect = new Rectangle(textBoxRect.X + textBoxRect.Width, 0, Width - (textBoxRect.X + textBoxRect.Width), Height);
             textBitmap.Dispose();
             textBitmap = new Bitmap(textBoxRect.Width, textBoxRect.Height);
-            using (Graphics graphicsOne = Graphics.FromImage(textBitmap))
+            using (Graphics graphicsText = Graphics.FromImage(textBitmap))
             {
-                graphicsOne.Clear(Color.White);
+                graphicsText.Clear(Color.White);
             }
         }
 

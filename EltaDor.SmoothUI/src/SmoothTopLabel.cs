@@ -106,9 +106,9 @@ namespace EltaDor.SmoothUI
         /// </summary>
         protected override void Dispose(bool disposing)
         {
-            try { System.Runtime.InteropServices.Marshal.ReleaseComObject((object)img1); }
+            try { System.Runtime.InteropServices.Marshal.ReleaseComObject(img1); }
             catch { }
-            try { System.Runtime.InteropServices.Marshal.ReleaseComObject((object)img2); }
+            try { System.Runtime.InteropServices.Marshal.ReleaseComObject(img2); }
             catch { }
             base.Dispose(disposing);
         }

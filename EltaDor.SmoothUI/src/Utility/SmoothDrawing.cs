@@ -15,11 +15,11 @@ namespace EltaDor.SmoothUI.Utility
         /// <summary>
         /// Transparent color. Used to hide a part of a form.
         /// </summary>
-        public static int TransparentColor = unchecked((int)0xFF00FF);
+        public static int TransparentColor = 0xFF00FF;
         /// <summary>
         /// Transparent color2. Used to make a perfect rounded rectangle.
         /// </summary>
-        private static int TransparentColor2 = unchecked((int)0xFF11FF);
+        private static int TransparentColor2 = 0xFF11FF;
 
         #region Imports and structs for FillGradient and FillRoundedRectangle
 
