@@ -64,11 +64,11 @@ namespace EltaDor.SmoothUI
             }
             #endregion
 
-            // With a 200-wide panel, bw = 66 and bh = 66/2-10 = 23. oy is the gap between Yes and
+            // With a 200-wide panel, bw = 66 and bh = 66/2-10 = 23. gap lies between Yes and
             // Cancel, and mb is the margin above the panel's bottom edge.
             int bw = rect.Width / 3;
             int bh = bw / 2 - 10;
-            int oy = 20;
+            int gap = 20;
             int mb = 10;
 
             this.FormBorderStyle = FormBorderStyle.None;
@@ -82,12 +82,12 @@ namespace EltaDor.SmoothUI
 
             // The Yes/Cancel pair is 2*66+20 = 152 wide and centred with offset (200-152)/2 = 24.
             // Yes starts at 44 and Cancel at 44+20+66 = 130.
-            YesButton.Bounds = new Rectangle(rect.X + (rect.Width - (2 * bw + oy)) / 2, rect.Y + rect.Height - (bh + mb), bw, bh);
+            YesButton.Bounds = new Rectangle(rect.X + (rect.Width - (2 * bw + gap)) / 2, rect.Y + rect.Height - (bh + mb), bw, bh);
             YesButton.BackColor = GlossyColor.GlossyRed;
             YesButton.Click += new EventHandler(YesButton_Click);
             this.Controls.Add(YesButton);
 
-            CancelButton.Bounds = new Rectangle(rect.X + oy + bw + (rect.Width - (2 * bw + oy)) / 2, rect.Y + rect.Height - (bh + mb), bw, bh);
+            CancelButton.Bounds = new Rectangle(rect.X + gap + bw + (rect.Width - (2 * bw + gap)) / 2, rect.Y + rect.Height - (bh + mb), bw, bh);
             CancelButton.BackColor = GlossyColor.GlossyGreen;
             CancelButton.Click += new EventHandler(CancelButton_Click);
             this.Controls.Add(CancelButton);

@@ -67,7 +67,7 @@ namespace EltaDor.SmoothUI.Utility
         UInt32 SetImageFlags(UInt32 flags);
 
         [PreserveSig]
-        UInt32 Draw(IntPtr hdc, ref Rectangle dstRect, IntPtr NULL);
+        UInt32 Draw(IntPtr hdc, ref Rectangle dstRect, IntPtr srcRect);
 
         [PreserveSig]
         UInt32 PushIntoSink();

@@ -17,9 +17,9 @@ namespace EltaDor.SmoothUI.Utility
         /// </summary>
         public static int TransparentColor = 0xFF00FF;
         /// <summary>
-        /// Transparent color2. Used to make a perfect rounded rectangle.
+        /// Transparent color of the inside of MakeRounded's mask. Used to make a perfect rounded rectangle.
         /// </summary>
-        private static int TransparentColor2 = 0xFF11FF;
+        private static int RoundedMaskColor = 0xFF11FF;
 
         #region Imports and structs for FillGradient and FillRoundedRectangle
 
@@ -177,17 +177,17 @@ namespace EltaDor.SmoothUI.Utility
         {
 
             // Draws a mask the size of bmp. Corners outside a 7x7-rounded shape stay
-            // TransparentColor, and the inside is TransparentColor2, which is the colour handed to
+            // TransparentColor, and the inside is RoundedMaskColor, which is the colour handed to
             // the blit onto bmp.
             using (var g = Graphics.FromImage(bmp))
             {
-                using (var nB = new Bitmap(bmp.Width, bmp.Height))
+                using (var mask = new Bitmap(bmp.Width, bmp.Height))
                 {
-                    using (var gB = Graphics.FromImage(nB))
+                    using (var gMask = Graphics.FromImage(mask))
                     {
-                        gB.Clear(System.Drawing.Color.FromArgb(TransparentColor));
-                        gB.FillRoundedRectangle(BorderPen, System.Drawing.Color.FromArgb(TransparentColor2), new System.Drawing.Rectangle(0, 0, bmp.Width, bmp.Height), new System.Drawing.Size(7, 7));
-                        AlphaBlending.BitBlt(g, nB, TransparentColor2);
+                        gMask.Clear(System.Drawing.Color.FromArgb(TransparentColor));
+                        gMask.FillRoundedRectangle(BorderPen, System.Drawing.Color.FromArgb(RoundedMaskColor), new System.Drawing.Rectangle(0, 0, bmp.Width, bmp.Height), new System.Drawing.Size(7, 7));
+                        AlphaBlending.BitBlt(g, mask, RoundedMaskColor);
                     }
                 }
             }
